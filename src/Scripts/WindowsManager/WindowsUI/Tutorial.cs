@@ -392,7 +392,7 @@ public class Tutorial : Window
             return;
         }
 
-        hideSelf(Window.eTranslation.TranslationCustom);
+        hideSelf(eTranslation.TranslationCustom);
         switch (state)
         {
             case 2:

@@ -40,7 +40,7 @@ public class GameWin : Window, IHasChanged, IInventoryWinChoise
 
     protected List<Bomb> bombSetetAtStep = new List<Bomb>();
 
-    protected Dictionary<string, VirtualShopItem> avalibleItems; //доступные бомбы (без тех что находятся на панели БОМБАХ)
+    protected Dictionary<string, VirtualShopItem> avalibleItems = new Dictionary<string, VirtualShopItem>(); //доступные бомбы (без тех что находятся на панели БОМБАХ)
 
     protected Dictionary<int, ItemUI> itemBtns = new Dictionary<int, ItemUI>(); //элементы панели БОМБОХ индекс - позиционирование/количество
 
