@@ -97,6 +97,11 @@ public static class Scene
             {
                 sb.AppendLine("  <" + p + ">");
             }
+            DragHandeler dh = c.GetComponent<DragHandeler>();
+            if (dh != null && dh.isOn && dh.info != null)
+            {
+                sb.AppendLine("  {" + p + "}");
+            }
             print(c, p, sb);
         }
     }

@@ -24,6 +24,21 @@ public static class Game
         Headless.Run(3f);
     }
 
+    // a returning player past the tutorial and its tips, on the map
+    public static void StartReturning(int coins = 100)
+    {
+        Start();
+        Do("click okBtn", "click okBtn", "click okBtn");
+        Saves.instance.setTutorialState(20);
+        for (int i = 1; i <= 7; i++)
+        {
+            Saves.instance.setAdditionalTutorialStepShowed(i);
+        }
+        Saves.instance.setCoins(coins);
+        Saves.instance.save();
+        Restart();
+    }
+
     public static void Restart()
     {
         Scene.Quit();

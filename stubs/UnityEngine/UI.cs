@@ -165,12 +165,24 @@ namespace UnityEngine.UI
 	{
 		string content = "";
 
-		public string text { get { return content; } set { content = value ?? ""; } }
+		// the Text that shows what is typed
+		public Text textComponent;
+
+		public string text
+		{
+			get { return content; }
+			set
+			{
+				content = value ?? "";
+				if (textComponent != null) textComponent.text = content;
+			}
+		}
 
 		internal override void CopyState(Component from, Dictionary<Object, Object> map)
 		{
 			base.CopyState(from, map);
 			content = ((InputField)from).content;
+			textComponent = (Text)Cloner.Remap(((InputField)from).textComponent, map);
 		}
 	}
 
