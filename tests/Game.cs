@@ -78,6 +78,8 @@ public static class Game
         {
             ((IDictionary)field(typeof(PrefabWorkController), name).GetValue(null)).Clear();
         }
+        ((IDictionary)field(typeof(SocialManager), "allowed").GetValue(null)).Clear();
+        ((IDictionary)field(typeof(SocialManager), "signedIn").GetValue(null)).Clear();
     }
 
     static FieldInfo field(Type t, string name)

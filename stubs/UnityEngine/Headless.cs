@@ -17,7 +17,15 @@ namespace UnityEngine
 		internal static SystemLanguage language;
 		static bool verbose;
 
-		static Headless() { ReadEnvironment(); }
+		static Headless()
+		{
+			ReadEnvironment();
+			// a crash: the report CrashReport.reports gives on the next start
+			AppDomain.CurrentDomain.UnhandledException += (s, e) => {
+				Directory.CreateDirectory(Path.Combine(dataPath, "crashes"));
+				File.WriteAllText(Path.Combine(dataPath, "crashes", DateTime.UtcNow.Ticks + ".txt"), e.ExceptionObject.ToString());
+			};
+		}
 
 		// One frame: time advances; next-frame callbacks; pending Starts; Updates; due Invokes; coroutines; Rigidbody2D motion; deferred Destroys.
 		public static void Frame() { Scene.Frame(); }

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): Time, Screen, Debug and its log chain, Application, CrashReport and the small enums.
 using System;
 using System.Globalization;
+using System.IO;
 
 namespace UnityEngine
 {
@@ -123,18 +124,32 @@ namespace UnityEngine
 		}
 	}
 
+	// The crash reports of earlier runs: files crashes/*.txt in the data folder (Headless writes one when the process
+	// dies of an exception); Remove deletes the file.
 	public sealed class CrashReport
 	{
 		public readonly string text = "";
+		readonly string path;
 
-		internal CrashReport()
+		internal CrashReport(string path)
 		{
+			this.path = path;
+			text = File.ReadAllText(path);
 		}
 
-		public static CrashReport[] reports { get { return new CrashReport[0]; } }
+		public static CrashReport[] reports {
+			get {
+				string dir = Path.Combine(Headless.dataPath, "crashes");
+				if (!Directory.Exists(dir)) return new CrashReport[0];
+				string[] files = Directory.GetFiles(dir, "*.txt");
+				Array.Sort(files, StringComparer.Ordinal);
+				return Array.ConvertAll(files, f => new CrashReport(f));
+			}
+		}
 
 		public void Remove()
 		{
+			File.Delete(path);
 		}
 	}
 

@@ -58,7 +58,7 @@ namespace UnityEngine
 				err = immediateError;
 				Debug.Log("WWW " + url + ": " + err);
 				done = true;
-			} else if (request.IsCompleted) {
+			} else if (request.IsCompleted || request.Wait(TimeSpan.FromSeconds(6))) { // frames run faster than real time: the answer (or the timeout) comes by the next frame
 				string[] r = request.Result;
 				err = r[0];
 				body = r[1] ?? "";

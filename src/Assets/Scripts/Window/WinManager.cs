@@ -92,11 +92,12 @@ public class WinManager : MonoBehaviour {
 
 	// the window starts on the next frame, after its caller has set it up; a loader at once
 	IEnumerator showWin(Window win, Window prev, eTranslation tr, bool deactivatePrev){
-		if(win.GetComponent<Loader>() == null){
+		if(!win.gameObject.activeSelf){
 			yield return null;
-		}
-		if(win == null){
-			yield break;
+			if(win == null){
+				yield break;
+			}
+			win.gameObject.SetActive(true);
 		}
 		yield return win.StartCoroutine(win.Initialize());
 		if(deactivatePrev && prev != null && prev != win){
@@ -118,8 +119,8 @@ public class WinManager : MonoBehaviour {
 
 	public GameObject PushWin(GameObject win, eTranslation tr, float delay = 0f, bool flag1 = true, bool flag2 = true){
 		win.transform.SetParent(canvas.transform, false);
-		win.SetActive(true);
 		Window w = win.GetComponent<Window>();
+		win.SetActive(w.GetComponent<Loader>() != null);
 		Window prev = getCurrentWindow();
 		queue.Remove(w);
 		closing.Remove(w);

@@ -381,7 +381,7 @@ public class ShopWin : Window
                     WinManager.instance.PushWin("Prefabs/Popups/getItem", eTranslation.TranslationBottom, 0, true).GetComponent<GetItem>().setItemId(shopItems[id].item_icon);
                     if (virtualItemBuyDel != null)
                     {
-                        virtualItemBuyDel(ConfigManager.instance.getVirtualItemForId(shopItems[id].item_id));
+                        virtualItemBuyDel(ConfigManager.instance.getVirtualItemForId(shopItems[id].item_icon));
                     }
                     setType(shopType);
                 }, 
