@@ -72,6 +72,22 @@ public class LevelTests
         Assert.Equal(ConfigManager.minLevelCoins(), Saves.instance.getCoins() - 95);
     }
 
+    [Fact]
+    public void ABombBoughtFromAnEmptySlotIsChosenFromTheInventoryIntoThePanel()
+    {
+        Game.StartReturning();
+        Saves.instance.setLevel(3);
+        Game.Do("click LevelButton/Button#1", "click okBtn", "wait 1");
+        Assert.Contains("[TextPopUp]", Game.Do("click BombGrid/Prefabs/elements/InventorySlot#2"));
+        Game.Do("click okBtn", "wait 1", "click Splash bomb I", "wait 1", "click okBtn", "click backBtn", "wait 1");
+        Assert.Contains("[InventoryWin]", Game.Do("click BombGrid/Prefabs/elements/InventorySlot#2", "wait 1"));
+
+        string screen = Game.Do("click Splash bomb I", "wait 1");
+
+        Assert.StartsWith("windows: Map > GameWin\n", screen.Replace("\r", ""));
+        Assert.Contains("InventorySlot/itemSlot/Prefabs/elements/ItemPrefab/countZone/Text: 1", screen);
+    }
+
     // the first level of the map with that condition; the levels before it completed
     static int levelWith(eConditionType type)
     {
