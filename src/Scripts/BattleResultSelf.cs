@@ -135,6 +135,7 @@ public class BattleResultSelf : Popup {
                 {
                     startCons = endCons;
                     endCons *= 2;
+                    Saves.instance.addCoins(startCons);
                     t = 0;
 
                     watchBtnLabel.text = Localization.localize("str_double_coins") + "(" + Saves.instance.getWatchVideoCount() + ")";

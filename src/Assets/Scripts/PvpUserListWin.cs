@@ -130,5 +130,6 @@ public class PvpUserListWin : Window
     {
         SoundManager.instanse.clickSound();
         WinManager.instance.PullWin(true, true);
+        PVPController.attackPlayer(ui.userName);
     }
 }

@@ -152,6 +152,7 @@ public class ServerConnectManager : MonoBehaviour
             if (bi == null)
             {
                 PVPController.instance.AddChallenge(BattleInfo.fromString(battleInfoStr));
+                PVPController.instance.showNewChallenge(battleId);
             }
             Debug.Log("DORRERA ServerConnectManager::GetMessages 2");
 
@@ -416,7 +417,6 @@ public class ServerConnectManager : MonoBehaviour
                 }
                 else
                 {
-                    Saves.instance.setPlayerName(getPlayerName());
                     new AuthenticationRequest()
                         .SetUserName(getPlayerName())
                         .SetPassword("1")

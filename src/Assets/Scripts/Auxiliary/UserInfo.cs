@@ -68,6 +68,10 @@ public class UserInfo
 			_userInfo.raitePos = _userInfo.raiting;
 		}
 
+		if (info.ContainsKey("rank")) {
+			_userInfo.raitePos = Convert.ToInt32(info["rank"]);
+		}
+
 		if (info.ContainsKey("facebookId"))
 		{
 			_userInfo.facebookId = (string)info["facebookId"];

@@ -81,7 +81,7 @@ public class GameWinPvp : GameWin
 
 		base.Update ();
 		if (windowFSM.GetState () == eWinState.WinStateWork) {
-			if (GameManager.instance.isPvpReplay)
+			if (GameManager.instance.isPvpReplay && challenge != null)
 				if (enemyStepNumber < (challenge.steps.Count - 1)) {
 					if (enemyAnimFierInterval <= 0) {
 						enemyStepNumber++;
@@ -204,7 +204,7 @@ public class GameWinPvp : GameWin
 			}
 			selfItems.Clear ();
 			if (GameManager.instance.isPvpReplay)
-				if (enemyStepNumber < (challenge.steps.Count - 1)) {
+				if (enemyStepNumber <= (challenge.steps.Count - 1)) {
 					foreach (Item item in items) {
 						Destroy (item.gameObject);
 				}
@@ -381,6 +381,7 @@ public class GameWinPvp : GameWin
 		if (GameManager.instance.isPvpReplay){
 			if (enemyStepNumber >= challenge.steps.Count - 1){
 				Invoke("backClicked", 2f);
+				Invoke("showAttackResult", 2f);
 			}
 		}
 		else{
@@ -426,6 +427,9 @@ public class GameWinPvp : GameWin
 		Saves.instance.setChellengeViewed (challenge.id, true);
 		bool levelUp = PVPController.instance.addRaitinExp (challenge);
 		WinManager.instance.PullWin (true, true);
+		if (!Saves.instance.isAllreadyInFavorites (challenge.player2Id)) {
+			WinManager.instance.PushWin ("Prefabs/Popups/AddFavoritePopup", eTranslation.TranslationBottom).GetComponent<AddFavoritePopup> ().setChallengeId (challenge.id);
+		}
 		if (levelUp) {
 			WinManager.instance.PushWin ("Prefabs/Popups/LevelUp",
 			                             eTranslation.TranslationBottom);
@@ -438,6 +442,11 @@ public class GameWinPvp : GameWin
 			GameObject result = WinManager.instance.PushWin ("Prefabs/pvp/battleResultAttackedWin",
 			                                                 eTranslation.TranslationBottom);
 			result.GetComponent<BattleResultAttacked> ().setChallenge (challenge.id);
+		}
+		if (shipCount () == 0) {
+			showSelfAttackResultShipsDestroed ();
+		} else if (avalibleItems.Count == 0 && itemBtns.Count == 0) {
+			showSelfAttackResultBombEnds ();
 		}
 	}
 }

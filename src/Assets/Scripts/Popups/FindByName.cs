@@ -41,6 +41,7 @@ public class FindByName : Popup
                 if (ui != null)
                 {
                     closeClicked();
+                    PVPController.attackPlayer(ui.userName);
                 }
                 else
                 {

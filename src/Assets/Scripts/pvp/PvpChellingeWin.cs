@@ -103,7 +103,7 @@ public class PvpChellingeWin : Window
         for (int i = 0; i < challenges.Count; i++)
         {
             BattleInfo challengesInfo = challenges[i];
-            if (challengesInfo.isFirstPlayer) break;
+            if (challengesInfo.isFirstPlayer) continue;
 
             ChallengesListElem ble = new ChallengesListElem();//container
             challengesListElems.Add(ble);
@@ -284,7 +284,7 @@ public class PvpChellingeWin : Window
 
                 if (ui != null)
                 {
-					
+					WinManager.instance.PushWin("Prefabs/pvp/PlayerFinded", eTranslation.TranslationBottom).GetComponent<PlayerFinded>().setEnemy(ui);
                 }
                 else
                 {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using MiniJSON;
 
@@ -69,6 +70,22 @@ public class PVPController : MonoBehaviour {
 
     public List<BattleInfo> getPastChallenges(){
         return getChallenges().FindAll( bi => !bi.isCurrent );
+    }
+
+    // a battle the server sent while the player plays: the challenges window with it marked new (over the map, on the
+    // next frame, once ServerConnectManager.GetMessages has refreshed the current window)
+    public void showNewChallenge(string battleId){
+        PvpChellingeWin current = WinManager.instance.getCurrentWindow() as PvpChellingeWin;
+        if( current != null ){
+            current.SetNewBadge(battleId);
+        }else if( WinManager.instance.getCurrentWindow() is Map ){
+            StartCoroutine( pushChallengesWin(battleId) );
+        }
+    }
+
+    IEnumerator pushChallengesWin(string battleId){
+        yield return null;
+        WinManager.instance.PushWin("Prefabs/pvp/PvpChellingeWin", eTranslation.TranslationBottom).GetComponent<PvpChellingeWin>().SetNewBadge(battleId);
     }
 
     public static void RandomClicked(){
