@@ -73,6 +73,36 @@ public class TutorialTests
     }
 
     [Fact]
+    public void StepsTwentyToTwentyThreeThroughTheFirstPvp()
+    {
+        System.Environment.SetEnvironmentVariable("BOMBOOM_SERVER_STORE", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "bomboom-store-" + System.Guid.NewGuid().ToString("N") + ".json"));
+        try
+        {
+            firstPvp();
+        }
+        finally
+        {
+            System.Environment.SetEnvironmentVariable("BOMBOOM_SERVER_STORE", null);
+        }
+    }
+
+    static void firstPvp()
+    {
+        Game.StartReturning();
+        Game.Do("click challengeBtn", "wait 1", "type inputField Alice", "click findBtn", "wait 1");
+        Game.Do("drag InventorySlot/DragElem(Clone) bottomDropField 50 50", "click readyBtn", "wait 1");
+        Game.StartReturning();
+        Saves.instance.setTutorialState(17);
+
+        step(20, "click challengeBtn");
+        Game.Do("click tapBtn", "type inputField Bobby");
+        step(21, "click findBtn");
+        step(22, "drag InventorySlot/DragElem(Clone) bottomDropField 50 50");
+        step(23, "click readyBtn");
+        Assert.Contains("[PlayerFinded]", Game.Do("show"));
+    }
+
+    [Fact]
     public void TheShieldTipShowsOnceForALevelWithAShieldedMonster()
     {
         Game.Start();
