@@ -467,9 +467,9 @@ public class PvpTests : IDisposable
 
         bobby.raitePos = 7;
         Saves.instance.addFavorites(bobby);
-        Assert.Equal(7, Saves.instance.getFavorites()[0].raitePos);
+        Assert.Equal(7, Saves.instance.getFavorites()[1].raitePos);
         Game.Do("click backBtn", "click favoritesBtn");
         Assert.Contains("leftTopLabel: Bobby", Game.Do("wait 0.5"));
-        Assert.Contains("enemyName: Bobby", Game.Do("click favoriteClickedTableElem(Clone)", "wait 0.5"));
+        Assert.Contains("enemyName: Bobby", Game.Do("click favoriteClickedTableElem(Clone)#2", "wait 0.5"));
     }
 }

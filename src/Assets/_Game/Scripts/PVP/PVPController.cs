@@ -93,6 +93,14 @@ public class PVPController : MonoBehaviour {
     }
 
     public static void attackPlayer(string userName){
+        foreach( UserInfo ui in Saves.instance.getFavorites() ){
+            if( Bot.isBot(ui) && ui.userName.Equals(userName) ){   // the bot is no player of the server: it is kept in the favourites
+                if( PvpChellingeWin.tryPvp() ){
+                    showEnemy( ui, true );
+                }
+                return;
+            }
+        }
         findEnemy( userName );
     }
 
