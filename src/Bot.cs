@@ -143,23 +143,13 @@ public class Bot
 		bi.player2Oreol = Saves.instance.getOreolId();
 		bi.player2Raiting = Saves.instance.getRaiting();
 		bi.battleBackImgName = PVPController.getRandomBackgroundImgName();
-		bi.sumHP = 0;
-		foreach (ShipMapData smd in ships)
-		{
-			bi.shipsPlayer2.Add(ShipMapData.fromDict(smd.toDict()));
-			VirtualShopItem vsi = ConfigManager.instance.getVirtualItemForId(smd.id);
-			if (vsi.type == VirtualShopItemType.VirtualShopItemTypeShip)
-			{
-				bi.sumHP += smd.HP > 0 ? smd.HP : vsi.item_strenght;
-			}
-		}
+		PVPController.setDefenderShips(bi, ships);
 		int steps = bi.getStepsCount();
 		while (bi.steps.Count < steps && liveShips(bi).Count > 0)
 		{
 			botStep(bi, rnd);
 		}
-		bi.stateType = bi.starCount >= 1 ? BattleStateType.BattleStateWin : BattleStateType.BattleStateLose;
-		bi.experiense = bi.starCount * ConfigManager.getPVPExpCoef();
+		PVPController.finish(bi);
 		bi.lastChangeTime = time;
 		PVPController.instance.AddChallenge(bi);
 	}

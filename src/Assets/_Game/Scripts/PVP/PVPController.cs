@@ -183,14 +183,7 @@ public class PVPController : MonoBehaviour {
         bi.player2Raiting = enemy.raitePos;
         bi.battleBackImgName = battleBackImgName != null ? battleBackImgName : getRandomBackgroundImgName();
         bi.stateType = BattleStateType.BattleStateCurrent;
-        bi.sumHP = 0;
-        foreach( ShipMapData smd in enemy.pvpShipsDisposal ){
-            bi.shipsPlayer2.Add( ShipMapData.fromDict(smd.toDict()) );
-            VirtualShopItem vsi = ConfigManager.instance.getVirtualItemForId(smd.id);
-            if( vsi.type == VirtualShopItemType.VirtualShopItemTypeShip ){
-                bi.sumHP += smd.HP > 0 ? smd.HP : vsi.item_strenght;
-            }
-        }
+        setDefenderShips( bi, enemy.pvpShipsDisposal );
         getChallenges().Add(bi);
         save();
         Analitycs.senEvent("Pvp_attack" + Bot.botAnalyticsPref(bi), string.Empty, string.Empty);
@@ -208,13 +201,30 @@ public class PVPController : MonoBehaviour {
             }
         }
         if( shipsDestroyed || isBombsEnded || bi.steps.Count >= bi.getStepsCount() ){
-            bi.stateType = bi.starCount >= 1 ? BattleStateType.BattleStateWin : BattleStateType.BattleStateLose;
-            bi.experiense = bi.starCount * ConfigManager.getPVPExpCoef();
+            finish( bi );
             if( !Bot.isBot(bi) ){
                 ServerConnectManager.instance.CreateBattle( bi, (bool ok) => {} );
             }
         }
         save();
+    }
+
+    // the defender's field (a copy) and the health of its monsters
+    public static void setDefenderShips(BattleInfo bi, List<ShipMapData> ships){
+        bi.sumHP = 0;
+        foreach( ShipMapData smd in ships ){
+            bi.shipsPlayer2.Add( ShipMapData.fromDict(smd.toDict()) );
+            VirtualShopItem vsi = ConfigManager.instance.getVirtualItemForId(smd.id);
+            if( vsi.type == VirtualShopItemType.VirtualShopItemTypeShip ){
+                bi.sumHP += smd.HP > 0 ? smd.HP : vsi.item_strenght;
+            }
+        }
+    }
+
+    // the end of a battle: won when the damage earns a star
+    public static void finish(BattleInfo bi){
+        bi.stateType = bi.starCount >= 1 ? BattleStateType.BattleStateWin : BattleStateType.BattleStateLose;
+        bi.experiense = bi.starCount * ConfigManager.getPVPExpCoef();
     }
 
     // credits the battle to the player; true when the level rose
