@@ -59,6 +59,14 @@ public static class Scene
         return wins;
     }
 
+    // the windows a touch reaches: the visible ones from the top down to the first Popup, whose shadow takes the rest
+    public static List<Window> ReachableWindows()
+    {
+        List<Window> wins = VisibleWindows();
+        int popup = wins.FindIndex((w) => w is Popup);
+        return popup < 0 ? wins : wins.GetRange(0, popup + 1);
+    }
+
     public static string Screen()
     {
         StringBuilder sb = new StringBuilder();
@@ -69,15 +77,16 @@ public static class Scene
         }
         sb.AppendLine("windows: " + string.Join(" > ", stack));
         List<Window> wins = VisibleWindows();
+        List<Window> reachable = ReachableWindows();
         for (int i = wins.Count - 1; i >= 0; i--)
         {
             sb.AppendLine("[" + wins[i].GetType().Name + "]");
-            print(wins[i].transform, string.Empty, sb);
+            print(wins[i].transform, string.Empty, reachable.Contains(wins[i]), sb);
         }
         return sb.ToString();
     }
 
-    static void print(Transform t, string path, StringBuilder sb)
+    static void print(Transform t, string path, bool reachable, StringBuilder sb)
     {
         for (int i = 0; i < t.childCount; i++)
         {
@@ -93,20 +102,20 @@ public static class Scene
                 sb.AppendLine("  " + p + ": " + text.text.Replace("\n", " "));
             }
             Button button = c.GetComponent<Button>();
-            if (button != null && button.interactable)
+            if (reachable && button != null && button.interactable)
             {
                 sb.AppendLine("  <" + p + ">");
             }
             DragHandeler dh = c.GetComponent<DragHandeler>();
-            if (dh != null && dh.isOn && dh.info != null)
+            if (reachable && dh != null && dh.isOn && dh.info != null)
             {
                 sb.AppendLine("  {" + p + "}");
             }
-            print(c, p, sb);
+            print(c, p, reachable, sb);
         }
     }
 
-    // the n-th (#n, from 1) active node of the visible windows, top window first, whose path ends with the given
+    // the n-th (#n, from 1) active node of the windows a touch reaches, top window first, whose path ends with the given
     // names or whose label says the given text, and that has a T
     public static T Find<T>(string spec) where T : Component
     {
@@ -117,7 +126,7 @@ public static class Scene
             spec = spec.Substring(0, hash);
         }
         List<T> found = new List<T>();
-        foreach (Window w in VisibleWindows())
+        foreach (Window w in ReachableWindows())
         {
             collect(w.transform, string.Empty, spec, found);
         }
@@ -173,8 +182,17 @@ public static class Scene
         {
             return true;
         }
+        float x = 0, y = 0;
         switch (words[0])
         {
+            case "click" when words.Length < 2:
+                return usage("click <node>");
+            case "type" when words.Length < 3:
+                return usage("type <node> <text>");
+            case "drag" when words.Length != 5 || !number(words[3], out x) || !number(words[4], out y):
+                return usage("drag <node> <drop node> <x> <y>");
+            case "wait" when words.Length != 2 || !number(words[1], out x):
+                return usage("wait <seconds>");
             case "click":
                 Button button = Find<Button>(rest(words, 1));
                 if (button == null || !button.interactable)
@@ -195,7 +213,7 @@ public static class Scene
                 field.text = rest(words, 2);
                 break;
             case "drag":
-                if (!drag(words[1], words[2], float.Parse(words[3], CultureInfo.InvariantCulture), float.Parse(words[4], CultureInfo.InvariantCulture)))
+                if (!drag(words[1], words[2], x, y))
                 {
                     return true;
                 }
@@ -205,7 +223,7 @@ public static class Scene
                 Headless.Run(0.5f);
                 break;
             case "wait":
-                Headless.Run(float.Parse(words[1], CultureInfo.InvariantCulture));
+                Headless.Run(x);
                 break;
             case "show":
                 break;
@@ -217,6 +235,17 @@ public static class Scene
         }
         Console.Write(Screen());
         return true;
+    }
+
+    static bool usage(string command)
+    {
+        Console.WriteLine("usage: " + command);
+        return true;
+    }
+
+    static bool number(string word, out float value)
+    {
+        return float.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
     }
 
     static string rest(string[] words, int from)

@@ -144,7 +144,8 @@ public class Bot
 		bi.player2Raiting = Saves.instance.getRaiting();
 		bi.battleBackImgName = PVPController.getRandomBackgroundImgName();
 		PVPController.setDefenderShips(bi, ships);
-		int steps = bi.getStepsCount();
+		// the attacker's turns count from the defender's level, as on the attacker's device
+		int steps = Math.Min(ConfigManager.getMinPVPStepsCount() + bi.player2Lvl / ConfigManager.getPVPStepsLevelInterval() * ConfigManager.getPVPStepsIncrement(), ConfigManager.getMaxPVPStepsCount());
 		while (bi.steps.Count < steps && liveShips(bi).Count > 0)
 		{
 			botStep(bi, rnd);

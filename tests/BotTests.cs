@@ -79,10 +79,11 @@ public class BotTests : IDisposable
     {
         player("ship1_1 30 40, ship1_1 70 60");
         BattleInfo bi = botAttack();
+        Assert.Equal(1, Saves.instance.getLevel());
+        Assert.InRange(bi.steps.Count, 1, 3);   // the turns of a player attacking a level-1 field, not the bot's level's 10
         string screen = Game.Do("wait 1");
         Assert.Contains("windows: Map > BattleResultAttacked\n", screen.Replace("\r", ""));
         Assert.Contains("nameLabel: Captain Boom", screen);
-        Assert.Contains("Your monsters were destroyed.", screen);   // each bomb hits: 5 or more of the 40 HP
 
         Game.Do("click okBtn");
         RectTransform field = Game.Top<GameWinPvp>().bottomGameField;

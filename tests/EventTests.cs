@@ -138,6 +138,7 @@ public class EventTests
         Notifications.Scheduled first = Notifications.instance.scheduled[0];
         Assert.Equal(Localization.localize("str_push_get_coins_title"), first.title);
         Assert.InRange(first.seconds, seconds - 3, seconds);
+        Assert.InRange(Notifications.instance.scheduled[1].seconds - first.seconds, 3 * 3600 - 1, 3 * 3600 + 1);   // the timer's 180 minutes apart
 
         Game.Restart();
         Saves.instance.setNotifyOn(false);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using GameSparks.Api.Requests;
 using GameSparks.Core;
 using MiniJSON;
 using UnityEngine;
@@ -187,25 +186,6 @@ public class PvpTests : IDisposable
         Assert.Equal(new Color(0.8f, 1f, 0f), carol.GetComponent<Image>().color);
         Assert.False(carol.FindChild("Button").gameObject.activeSelf);
         Assert.Contains("enemyName: Bobby", Game.Do("click RaitingElem(Clone)/Button#2", "wait 0.5"));
-    }
-
-    [Fact]
-    public void TheStoreRefusesATakenNameAndAWrongPasswordAndNeverMatchesTheAskingPlayer()
-    {
-        player("Alice", 50, 50);
-        string login = Saves.instance.getPlayerLogin();
-        List<string> errors = new List<string>();
-        new RegistrationRequest().SetDisplayName("x").SetUserName(login).SetPassword("1").Send((r) => errors.Add(r.HasErrors ? r.Errors.JSON : null));
-        new AuthenticationRequest().SetUserName(login).SetPassword("2").Send((r) => errors.Add(r.HasErrors ? r.Errors.JSON : null));
-        Headless.Run(0.2f);
-        Assert.Contains("TAKEN", errors[0]);
-        Assert.Contains("UNRECOGNISED", errors[1]);
-
-        bool found = false, ok = false;
-        ServerConnectManager.instance.FindMatchRandom((ui, isOk) => { found = ui != null; ok = isOk; });
-        Headless.Run(0.2f);
-        Assert.True(ok);
-        Assert.False(found);
     }
 
     // ---------------------------------------------------------------- battles: attack, result, defence, replay

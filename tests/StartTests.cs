@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // The start: splash, first launch, a returning launch, the map, and the window stack the windows rest on.
@@ -53,6 +54,21 @@ public class StartTests
         Assert.Equal(50 + ConfigManager.getCoinsCountForTimer(), Saves.instance.getCoins());
         Assert.True(Saves.getCoinsGetTime() > DateTime.UtcNow.AddMinutes(ConfigManager.getTimeForCoinsTimer() - 1));
         Assert.Contains("[ShopWin]", Game.Do("click nextCoinsBtn"));
+    }
+
+    [Fact]
+    public void ATouchStopsAtTheTopmostPopupAndALineThatCannotBeReadShowsItsUsage()
+    {
+        Game.StartReturning();
+        WinManager.instance.PushWin("Prefabs/Popups/TextPopUp", eTranslation.TranslationBottom, 0f, true, false);
+        string screen = Game.Do("wait 1");
+        Assert.Contains("bottomPanel/shopBtn/ShopLabel: Shop", screen);
+        Assert.DoesNotContain("<image/bottomPanel/shopBtn>", screen);
+        Assert.Null(Scene.Find<Button>("shopBtn"));
+
+        Assert.True(Scene.Command("wait abc"));
+        Assert.True(Scene.Command("drag a b 1"));
+        Assert.True(Scene.Command("type inputField"));
     }
 
     [Fact]

@@ -273,7 +273,7 @@ public class LoadAppMediator : MonoBehaviour {
 				string.Format(Localization.localize("str_push_get_coins"),ConfigManager.getCoinsCountForTimer()),Localization.localize("str_push_get_coins_title"),
 				(int)timeSec);
 			
-			time = time.AddHours(ConfigManager.getTimeForCoinsTimer());
+			time = time.AddMinutes(ConfigManager.getTimeForCoinsTimer());
 		}
 
 		if(Saves.instance.getCountWheelSpins() < ConfigManager.wheelMaxSpinCount()){

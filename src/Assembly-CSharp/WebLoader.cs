@@ -30,9 +30,11 @@ public class WebLoader : MonoBehaviour {
 	}
 
 	public void loadImgToUIImage(string url, Image img){
-		StartCoroutine(load(new WWW(url), delegate(string data){
+		WWW www = new WWW(url);
+		StartCoroutine(load(www, delegate(string data){
 			if(data.Length > 0 && img != null){
-				img.sprite = Sprite.Placeholder(url);
+				Texture2D texture = www.texture;
+				img.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
 			}
 		}));
 	}

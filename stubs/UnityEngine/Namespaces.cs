@@ -1,28 +1,28 @@
 // Stand-in for the Unity engine and plugins: namespaces the game only imports (UnityEngine.SceneManagement, UnityEngine.Networking, Standard Assets' CrossPlatformInput, the Spine runtime).
 namespace UnityEngine.SceneManagement
 {
-	internal static class Placeholder
+	internal static class Imported
 	{
 	}
 }
 
 namespace UnityEngine.Networking
 {
-	internal static class Placeholder
+	internal static class Imported
 	{
 	}
 }
 
 namespace UnityStandardAssets.CrossPlatformInput
 {
-	internal static class Placeholder
+	internal static class Imported
 	{
 	}
 }
 
 namespace Spine.Unity
 {
-	internal static class Placeholder
+	internal static class Imported
 	{
 	}
 }

@@ -66,7 +66,7 @@ namespace UnityEngine
 		{
 			foreach (string line in File.ReadAllLines(file)) {
 				string n = line.Trim();
-				if (n.Length > 0) list.Add((T)(Object)Sprite.Placeholder(n));
+				if (n.Length > 0) list.Add((T)(Object)Sprite.Blank(n));
 			}
 		}
 
@@ -104,8 +104,16 @@ namespace UnityEngine
 
 		public Rect rect { get { return spriteRect; } }
 
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
+		{
+			Sprite s = new Sprite();
+			s.name = texture.name;
+			s.spriteRect = rect;
+			return s;
+		}
+
 		// Non-Unity: the cached blank sprite of that name (100x100).
-		public static Sprite Placeholder(string name)
+		internal static Sprite Blank(string name)
 		{
 			if (name == null) name = "";
 			Sprite s;
@@ -118,6 +126,20 @@ namespace UnityEngine
 		}
 	}
 
+	// an image's size; no pixels are kept
+	public class Texture2D : Object
+	{
+		public Texture2D(int width, int height)
+		{
+			this.width = width;
+			this.height = height;
+		}
+
+		public int width { get; private set; }
+
+		public int height { get; private set; }
+	}
+
 	public sealed class Font : Object
 	{
 		static readonly Dictionary<string, Font> fonts = new Dictionary<string, Font>();
@@ -126,7 +148,7 @@ namespace UnityEngine
 		{
 		}
 
-		internal static Font Placeholder(string name)
+		internal static Font Blank(string name)
 		{
 			if (name == null) name = "";
 			Font f;

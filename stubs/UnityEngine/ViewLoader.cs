@@ -193,8 +193,8 @@ namespace UnityEngine
 			if (type == typeof(double)) return double.Parse(s, inv);
 			if (type == typeof(long)) return long.Parse(s, inv);
 			if (type.IsEnum) return Enum.Parse(type, s);
-			if (type == typeof(Sprite)) return Sprite.Placeholder(s);
-			if (type == typeof(Font)) return Font.Placeholder(s);
+			if (type == typeof(Sprite)) return Sprite.Blank(s);
+			if (type == typeof(Font)) return Font.Blank(s);
 			if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) {
 				Object o = Lookup(root, s, type);
 				if ((object)o == null) Error("no node " + s + (type == typeof(GameObject) ? "" : " with a " + type.Name));
@@ -268,8 +268,8 @@ namespace UnityEngine
 			}
 			if (f.IsPublic && IsReference(type)) {
 				Object o = Search(root, f.Name, type);
-				if ((object)o == null && type == typeof(Sprite)) o = Sprite.Placeholder(f.Name);
-				if ((object)o == null && type == typeof(Font)) o = Font.Placeholder(f.Name);
+				if ((object)o == null && type == typeof(Sprite)) o = Sprite.Blank(f.Name);
+				if ((object)o == null && type == typeof(Font)) o = Font.Blank(f.Name);
 				if ((object)o != null) f.SetValue(c, o);
 				return;
 			}

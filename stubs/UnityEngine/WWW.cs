@@ -12,11 +12,12 @@ namespace UnityEngine
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
 
 		readonly string url;
-		readonly Task<string[]> request;
+		readonly Task<Tuple<string, byte[]>> request;
 		readonly string immediateError;
 		bool done;
 		string err;
 		string body = "";
+		byte[] bytes = new byte[0];
 
 		public WWW(string url) : this(url, null)
 		{
@@ -35,6 +36,22 @@ namespace UnityEngine
 		public string text { get { return done ? body : ""; } }
 
 		public bool isDone { get { return done; } }
+
+		// The answer as an image: a PNG's size is read from its header; anything else gives Unity's 8x8 "?" texture.
+		public Texture2D texture
+		{
+			get {
+				bool png = bytes.Length >= 24 && bytes[1] == 'P' && bytes[2] == 'N' && bytes[3] == 'G';
+				Texture2D t = png ? new Texture2D(bigEndian(16), bigEndian(20)) : new Texture2D(8, 8);
+				t.name = url;
+				return t;
+			}
+		}
+
+		int bigEndian(int at)
+		{
+			return bytes[at] << 24 | bytes[at + 1] << 16 | bytes[at + 2] << 8 | bytes[at + 3];
+		}
 
 		// Unity's form encoding: space -> '+', reserved and non-ASCII bytes -> %xx.
 		public static string EscapeURL(string s)
@@ -59,9 +76,9 @@ namespace UnityEngine
 				Debug.Log("WWW " + url + ": " + err);
 				done = true;
 			} else if (request.IsCompleted || request.Wait(TimeSpan.FromSeconds(6))) { // frames run faster than real time: the answer (or the timeout) comes by the next frame
-				string[] r = request.Result;
-				err = r[0];
-				body = r[1] ?? "";
+				err = request.Result.Item1;
+				bytes = request.Result.Item2;
+				body = Encoding.UTF8.GetString(bytes);
 				done = true;
 			}
 			return done;
@@ -83,18 +100,18 @@ namespace UnityEngine
 			return null;
 		}
 
-		static async Task<string[]> Send(string target, WWWForm form)
+		static async Task<Tuple<string, byte[]>> Send(string target, WWWForm form)
 		{
 			try {
 				HttpResponseMessage resp = form == null ? await client.GetAsync(target)
 					: await client.PostAsync(target, new FormUrlEncodedContent(form.fields));
-				string text = await resp.Content.ReadAsStringAsync();
+				byte[] data = await resp.Content.ReadAsByteArrayAsync();
 				string e = resp.IsSuccessStatusCode ? null : (int)resp.StatusCode + " " + resp.ReasonPhrase;
-				return new string[] { e, text };
+				return Tuple.Create(e, data);
 			} catch (TaskCanceledException) {
-				return new string[] { "Request timeout", "" };
+				return Tuple.Create("Request timeout", new byte[0]);
 			} catch (Exception ex) {
-				return new string[] { ex.Message, "" };
+				return Tuple.Create(ex.Message, new byte[0]);
 			}
 		}
 	}
