@@ -145,7 +145,7 @@ public class Bot
 		bi.battleBackImgName = PVPController.getRandomBackgroundImgName();
 		PVPController.setDefenderShips(bi, ships);
 		// the attacker's turns count from the defender's level, as on the attacker's device
-		int steps = Math.Min(ConfigManager.getMinPVPStepsCount() + bi.player2Lvl / ConfigManager.getPVPStepsLevelInterval() * ConfigManager.getPVPStepsIncrement(), ConfigManager.getMaxPVPStepsCount());
+		int steps = BattleInfo.getStepsCount(bi.player2Lvl);
 		while (bi.steps.Count < steps && liveShips(bi).Count > 0)
 		{
 			botStep(bi, rnd);

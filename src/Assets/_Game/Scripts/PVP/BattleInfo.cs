@@ -37,7 +37,12 @@ public class BattleInfo  {
     }
     
     public int getStepsCount(){
-        int stepsCount = ConfigManager.getMinPVPStepsCount() + enemyLevel() / ConfigManager.getPVPStepsLevelInterval() * ConfigManager.getPVPStepsIncrement();
+        return getStepsCount(enemyLevel());
+    }
+
+    // the turns of an attack on a defender of that level
+    static public int getStepsCount(int defenderLevel){
+        int stepsCount = ConfigManager.getMinPVPStepsCount() + defenderLevel / ConfigManager.getPVPStepsLevelInterval() * ConfigManager.getPVPStepsIncrement();
         if( stepsCount > ConfigManager.getMaxPVPStepsCount() ){
             stepsCount = ConfigManager.getMaxPVPStepsCount();
         }
