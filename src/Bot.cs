@@ -332,11 +332,11 @@ public class Bot
 				float dist = hor ? Mathf.Abs(endPosition.y - shipPos.y) : Mathf.Abs(endPosition.x - shipPos.x);
 				if (dist < rShip - rBomb && damageMult > 0f)
 				{
-					summDamage += shipDamage(s, bomb.item_strenght);
+					summDamage += shipDamage(s, (int)(bomb.item_strenght * damageMult));
 				}
 				else if (dist < rShip + rBomb && damageMult > 0f)
 				{
-					summDamage += shipDamage(s, (int)(bomb.item_strenght * 0.5f));
+					summDamage += shipDamage(s, (int)(bomb.item_strenght * 0.5f * damageMult));
 				}
 			}
 		}

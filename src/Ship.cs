@@ -98,6 +98,7 @@ public class Ship: Item, ItemColliderDel {
 		{
 			dirPositive = !dirPositive;
 			T = (positionOnFieldReal.y - (_positionOnFieldStatic.y - step / 2)) / step;
+			T = dirPositive ? T : 1 - T;
 		}
 	}
 

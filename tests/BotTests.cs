@@ -268,6 +268,10 @@ public class BotTests : IDisposable
             Game.Do("click readyBtn", "wait 2.5");
         }
         Assert.Equal(new[] { 0, 10, 5, 12, 11, 10, 8 }, damages);
+        BattleInfo border = new BattleInfo() { player1Id = "bot", player2Id = "", shipsPlayer2 = new List<ShipMapData>() {
+            new ShipMapData() { id = "ship1_1", x = 50, y = 50 }, new ShipMapData() { id = "borderVert10", x = 70, y = 27 } } };
+        botStep.Invoke(null, new object[] { border, new Choices(0, 40, 0, arsenal.IndexOf("bomb4_1")) });
+        Assert.Equal(5, border.lastStep().bombsInfos[0].damage);   // the end of a border near the line halves it
         for (int i = 0; i < bot.steps.Count; i++)
         {
             Assert.Equal(bot.steps[i].sumDamage, own.steps[i].sumDamage);

@@ -28,6 +28,11 @@ public class LevelTests
         Assert.Equal(95 + 3 * ConfigManager.minLevelCoins(), Saves.instance.getCoins());
         Assert.Equal(30, Saves.instance.getExperiense());
         Assert.True(GameManager.SatisfiedConditionForLevel(2));
+        UnityEngine.Advertisements.Advertisement.MakeReadyForTest("rewardedVideoZone", UnityEngine.Advertisements.ShowResult.Finished);
+        screen = Game.Do("click watchVideoBtn", "wait 3");   // before the stars are counted: all the coins doubled
+        Assert.Equal(95 + 6 * ConfigManager.minLevelCoins(), Saves.instance.getCoins());
+        Assert.Contains("coinsValueLabel: x" + 6 * ConfigManager.minLevelCoins(), screen);
+        Assert.True(Game.Top<ResultWin>().star3Img.gameObject.activeSelf);
         screen = Game.Do("click okBtn", "wait 1");
         Assert.Contains("coinsValueLabel: " + Saves.instance.getCoins(), screen);
     }
@@ -57,6 +62,20 @@ public class LevelTests
         string screen = Game.Do("click okBtn");
         Assert.Contains("[NotEnoughCons]", screen);
         Assert.Equal(3, Saves.instance.getCoins());
+        Assert.DoesNotContain("GameWin", screen);
+
+        // a level in its cooldown after a win keeps the coins
+        Saves.instance.setCoins(100);
+        int n = levelWith(eConditionType.ConditionTypeOpenStage);
+        for (; ConfigManager.instance.getLevelForNumber(n).stage_timer == 0; n++)
+        {
+            Saves.instance.setLevelComplited(n);
+        }
+        Saves.instance.setLastLevelCompliteTime(n);
+        Game.Do("escape", "wait 0.5", "escape", "wait 0.5");
+        Game.Top<Map>().LevelStartClick(n);
+        screen = Game.Do("wait 0.5", "click okBtn");
+        Assert.Equal(100, Saves.instance.getCoins());
         Assert.DoesNotContain("GameWin", screen);
     }
 
@@ -185,6 +204,21 @@ public class LevelTests
         Assert.False(GameManager.instance.itWasMiss);
 
         Assert.Equal(5, damage("bomb1_1", 50, 50, at("ship1_1", 50, 50), at("borderVert10", 50, 50)));
+        Assert.Equal(5, damage("bomb4_1", 90, 50, at("ship1_1", 50, 50), at("borderVert10", 70, 27)));   // a border's end near the line halves it
+    }
+
+    [Fact]
+    public void AMonsterMovingUpAndDownTurnsBackWhereItHitsSomething()
+    {
+        damage("bomb1_1", 5, 5, at("ship5_1", 50, 50));
+        Game.Do("wait 0.5");
+        float y = ship().positionOnFieldReal.y;
+        Game.Do("wait 0.1");
+        float dy = ship().positionOnFieldReal.y - y;
+        ship().getUI().SendMessageUpwards("OnTriggerEnter2D", null, SendMessageOptions.DontRequireReceiver);   // the engine's collision
+        y = ship().positionOnFieldReal.y;
+        Game.Do("wait 0.1");
+        Assert.Equal(-dy, ship().positionOnFieldReal.y - y, 1);
     }
 
     static Ship ship()

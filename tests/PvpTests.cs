@@ -95,6 +95,10 @@ public class PvpTests : IDisposable
         Assert.NotEmpty(Saves.instance.getGSPlayerId());
         Assert.Contains("windows: Map > MyBaatlefieldWin > ChoiseName", screen);
         Assert.Equal(Saves.instance.getPlayerLogin(), PlayerPrefs.GetString("PlayerName", ""));
+        bool refused = false;   // nobody else signs in with the user name alone
+        new GameSparks.Api.Requests.AuthenticationRequest().SetUserName(Saves.instance.getPlayerLogin()).SetPassword("1").Send((r) => refused = r.HasErrors);
+        Headless.Run(0.2f);
+        Assert.True(refused);
         noExceptions();
     }
 
@@ -294,7 +298,7 @@ public class PvpTests : IDisposable
     {
         player("Alice", 50, 50);
         Assert.Contains("[CantFoundPlayer]", Game.Do("click challengeBtn", "wait 0.5"));
-        Saves.instance.setCoins(1);
+        Saves.instance.setCoins(0);
         Assert.Contains("[NotEnoughCons]", Game.Do("click okBtn", "click challengeBtn"));
     }
 
@@ -425,6 +429,9 @@ public class PvpTests : IDisposable
         screen = Game.Do("escape", "wait 0.5");
         Assert.Equal(2, screen.Split("CurrentChallengeBtn(Clone)/leftTopLabel: Mallory").Length);
         Assert.Contains("CurrentChallengeBtn(Clone)/newBadge/newText: New!", screen);
+        Transform scroll = Game.Top<PvpChellingeWin>().scroll.transform;   // the own battle, not listed, leaves no gap above it
+        Button row = scroll.GetChild(scroll.childCount - 1).GetComponent<Button>();
+        Assert.Equal(-101 * 0.7f + 40 - 660, row.image.rectTransform.anchoredPosition.y, 3);
         noExceptions();
     }
 

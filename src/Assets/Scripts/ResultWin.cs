@@ -223,7 +223,7 @@ public class ResultWin : Popup
                 coinsBack.gameObject.SetActive(false);
                 expBack.gameObject.SetActive(false);
 
-                float t = 1f - (apearTime - (apearDeltaTime - apearTime)) / apearTime;
+                float t = 1f - (apearTime - (apearDeltaTime - apearTime * 3f)) / apearTime;
                 if (shadow)
                     shadow.color = new Color(0f, 0f, 0f, (1f - t) * 0.2f);
                 Vector2 p = image.rectTransform.anchoredPosition;
@@ -250,9 +250,13 @@ public class ResultWin : Popup
             {
 
 
-                Saves.instance.addCoins(endCoins);
-                startCoins = endCoins;
-                endCoins = endCoins * 2;
+                Saves.instance.addCoins(si.coinsDelta);
+                startCoins = si.coinsDelta;
+                endCoins = si.coinsDelta * 2;
+                star1Img.gameObject.SetActive(true);
+                star2Img.gameObject.SetActive(si.starCount >= 2);
+                star3Img.gameObject.SetActive(si.starCount == 3);
+                expValueLabel.text = si.experiensDelta.ToString();
 
                 startExp = endExp;
 

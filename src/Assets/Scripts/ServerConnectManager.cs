@@ -56,6 +56,7 @@ public class ServerConnectManager : MonoBehaviour
         Debug.Log("ENGGAME ServerConnectManager::ServerConnectManager");
         GS.GameSparksAvailable = GameSparksAvailable;
         GS.GameSparksAuthenticated = GameSparksAuthenticated;
+        ScriptMessage.Listener -= GetMessages;
         ScriptMessage.Listener += GetMessages;
 
         InternetAvailibleTest();
@@ -132,6 +133,7 @@ public class ServerConnectManager : MonoBehaviour
         gamesparcsControllerGo = PrefabWorkController.Instantiate("Prefabs/gameSpacsController");
         GS.GameSparksAvailable = GameSparksAvailable;
         GS.GameSparksAuthenticated = GameSparksAuthenticated;
+        ScriptMessage.Listener -= GetMessages;
         ScriptMessage.Listener += GetMessages;
 
         Invoke("connectToGameSparksTimeout", 5f);
@@ -274,7 +276,7 @@ public class ServerConnectManager : MonoBehaviour
 
     public void CreateBattle(BattleInfo battleInfo, requestEndDelegate del)
     {
-        if (!GS.Available) { return; }
+        if (!GS.Available) { del(false); return; }
 
         new LogEventRequest_CreatePVPBattle()
             .Set_battleInfo(battleInfo.ToString())
@@ -341,6 +343,12 @@ public class ServerConnectManager : MonoBehaviour
         return PlayerPrefs.GetString("PlayerName", string.Empty);
     }
 
+    // the password made at registration; "1" for the accounts registered before it was kept
+    private string getPlayerPassword()
+    {
+        return PlayerPrefs.GetString("PlayerPassword", "1");
+    }
+
     private void updatePlayerRaiting()
     {
         new LogEventRequest_PosInRaiting().Send((response) =>
@@ -375,10 +383,13 @@ public class ServerConnectManager : MonoBehaviour
             if (getPlayerName().Length < 1)
             {
                 setPlayerName(Saves.instance.getPlayerLogin());
+                byte[] passwordBytes = new byte[16];
+                System.Security.Cryptography.RandomNumberGenerator.Create().GetBytes(passwordBytes);
+                PlayerPrefs.SetString("PlayerPassword", Convert.ToBase64String(passwordBytes));
                 new RegistrationRequest()
                     .SetDisplayName(getPlayerName())
                     .SetUserName(getPlayerName())
-                    .SetPassword("1")
+                    .SetPassword(getPlayerPassword())
                     .Send((response) =>
                     {
                         if (response.HasErrors)
@@ -391,7 +402,7 @@ public class ServerConnectManager : MonoBehaviour
                             Saves.instance.setPlayerName(getPlayerName());
                             new AuthenticationRequest()
                                 .SetUserName(getPlayerName())
-                                .SetPassword("1")
+                                .SetPassword(getPlayerPassword())
                                 .Send(_response =>
                                 {
                                     if (_response.HasErrors)
@@ -419,7 +430,7 @@ public class ServerConnectManager : MonoBehaviour
                 {
                     new AuthenticationRequest()
                         .SetUserName(getPlayerName())
-                        .SetPassword("1")
+                        .SetPassword(getPlayerPassword())
                         .Send(_response =>
                             {
                                 if (_response.HasErrors)

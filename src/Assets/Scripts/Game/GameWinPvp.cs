@@ -124,7 +124,7 @@ public class GameWinPvp : GameWin
 		windowFSM.Advance (eWinState.WinStateStepAnimation);
 	}
 
-	protected virtual void settetBombsProcess (RectTransform startField, RectTransform endField, List<Item> _ships)
+	protected override void settetBombsProcess (RectTransform startField, RectTransform endField, List<Item> _ships)
 	{
 		if (!GameManager.instance.isPvpReplay)
 			base.settetBombsProcess (startField, endField, _ships);
@@ -300,7 +300,7 @@ public class GameWinPvp : GameWin
 		}
 		selfItems.Add (item);
 		if (draged) {
-			item.rt.anchoredPosition = new Vector2 (item.size.x / 2, - item.size.x / 2);
+			item.rt.anchoredPosition = new Vector2 (item.size.x / 2, - item.size.y / 2);
 		}
 		return item;
 	}

@@ -134,7 +134,7 @@ public class Evolution : Popup
             }
             else
             {
-                Analitycs.senEvent("ship_upgraded", "item_id", firstItem.item_id);
+                Analitycs.senEvent("bomb_upgraded", "item_id", firstItem.item_id);
                 string event_tag = "bomb_evolution";	            
                 Dictionary<string, object> eventData = new Dictionary<string, object>();
                 eventData.Add("item_id", firstItem.item_id);
@@ -179,7 +179,7 @@ public class Evolution : Popup
             }
             else
             {
-                Analitycs.senEvent("ship_upgraded", "item_id", firstItem.item_id);
+                Analitycs.senEvent("bomb_upgraded", "item_id", firstItem.item_id);
                 string event_tag = "bomb_evolution";	            
                 Dictionary<string, object> eventData = new Dictionary<string, object>();
                 eventData.Add("item_id", firstItem.item_id);

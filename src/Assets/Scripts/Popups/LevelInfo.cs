@@ -80,7 +80,6 @@ public class LevelInfo : Popup
         if (Saves.instance.getCoins() >= ConfigManager.getLevelStartCost())
         {
             hideSelf(eTranslation.TranslationBottom);
-            Saves.instance.addCoins(-ConfigManager.getLevelStartCost());
 
             Level level = ConfigManager.instance.getLevelForNumber(levelNumber);
             bool bonus_event = false;
@@ -103,7 +102,10 @@ public class LevelInfo : Popup
               }
             }
             if (GameManager.SatisfiedConditionForLevel(levelNumber))
+            {
+              Saves.instance.addCoins(-ConfigManager.getLevelStartCost());
               GameManager.instance.StartGame();
+            }
         }
         else
         {

@@ -62,7 +62,7 @@ public class PvpAttackTimeout: Popup
             double seconds = ConfigManager.getPVPAttackTimout() - (currentTime - startTime).TotalSeconds;
             if (seconds > 0)
             {
-                timeLabel.text = Utils.secondsToHMS(delta);
+                timeLabel.text = Utils.secondsToHMS(seconds);
             }
             else
             {

@@ -31,7 +31,6 @@ public class AddFavoritePopup : Popup {
     {
         SoundManager.instanse.clickSound();
         hideSelf(eTranslation.TranslationBottom);
-        SoundManager.instanse.clickSound();
     }
 
     public void addToFavoriteClicked()
@@ -54,7 +53,6 @@ public class AddFavoritePopup : Popup {
             ui.level = bi.player1Lvl;
         }
         Saves.instance.addFavorites(ui);
-        SoundManager.instanse.clickSound();
         hideSelf(eTranslation.TranslationBottom);
     }
 

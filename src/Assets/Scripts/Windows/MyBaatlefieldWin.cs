@@ -88,7 +88,7 @@ public class MyBaatlefieldWin : GameWinPvp
                 {
                     itemSlots[pair.Key].plus.gameObject.SetActive(true);
                     pair.Value.dragHanadler.OnEndDrag(null);
-                    Destroy(pair.Value.dragHanadler);
+                    Destroy(pair.Value.dragHanadler.gameObject);
                     Destroy(pair.Value.gameObject);
                     itemBtns.Remove(pair.Key);
                     endDrag();

@@ -76,7 +76,7 @@ public class PvpChellingeWin : Window
         currentBI.Sort((BattleInfo emp1, BattleInfo emp2) => emp1.CompareTo(emp2));
         addChallenges(currentBI, 0);
 
-        pastLabel.rectTransform.anchoredPosition = new Vector2(currentLabel.rectTransform.anchoredPosition.x, -currentBI.Count * 101 - 600);
+        pastLabel.rectTransform.anchoredPosition = new Vector2(currentLabel.rectTransform.anchoredPosition.x, -challengesListElems.Count * 101 - 600);
         yield return null;
 
 
@@ -84,11 +84,12 @@ public class PvpChellingeWin : Window
         pastBI.Sort((BattleInfo emp1, BattleInfo emp2) => emp1.CompareTo(emp2));
         yield return null;
 
+        pastLabel.gameObject.SetActive(true);
         if (pastBI.Count == 0)
         {
             pastLabel.gameObject.SetActive(false);
         }
-        addChallenges(pastBI, -currentBI.Count * 101 + 40);
+        addChallenges(pastBI, -challengesListElems.Count * 101 + 40);
         yield return null;
     }
 
@@ -98,7 +99,7 @@ public class PvpChellingeWin : Window
     private void addChallenges(List<BattleInfo> challenges, int offset = 0)
     {
         GameObject challengesPrefab = (GameObject)Resources.Load("Prefabs/pvp/CurrentChallengeBtn");
-
+        int row = 0;
 
         for (int i = 0; i < challenges.Count; i++)
         {
@@ -111,7 +112,7 @@ public class PvpChellingeWin : Window
             ble.challengeObj = Instantiate(challengesPrefab);
             ble.challengeObj.transform.SetParent(scroll.gameObject.transform, false);
             ble.btn = ble.challengeObj.GetComponent<Button>();
-            ble.btn.image.rectTransform.anchoredPosition = new Vector2(4, -101 * (i + 0.7f) + offset - 560 - (challengesInfo.isCurrent ? 0 : 100));
+            ble.btn.image.rectTransform.anchoredPosition = new Vector2(4, -101 * (row++ + 0.7f) + offset - 560 - (challengesInfo.isCurrent ? 0 : 100));
             ble.btn.onClick.RemoveAllListeners();
             ble.objRectTransform = ble.btn.image.rectTransform;
 
@@ -249,7 +250,7 @@ public class PvpChellingeWin : Window
 
     public static bool tryPvp()
     {
-        if (Saves.instance.getCoins() > ConfigManager.getPvpCoinsCost())
+        if (Saves.instance.getCoins() >= ConfigManager.getPvpCoinsCost())
         {
             return true;
         }

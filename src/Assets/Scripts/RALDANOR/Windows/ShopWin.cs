@@ -58,7 +58,7 @@ public class ShopWin : Window
 
     public override IEnumerator active()
     {
-        base.active();
+        yield return StartCoroutine(base.active());
         coinsValueLabel.text        = Saves.instance.getCoins().ToString();
 
         if (Saves.instance.getTutorialState() == 9)

@@ -110,7 +110,7 @@ public class InventoryWin : Window {
         
     public override IEnumerator active()
     {
-        base.active();
+        yield return StartCoroutine(base.active());
 
         this.updateTabState();
 
@@ -163,7 +163,7 @@ public class InventoryWin : Window {
 
         foreach(var pair in shopItems)
         {
-            if (pair.Value.item_number > 5)
+            if (pair.Value.item_number >= 5)
             {
                 needShow = false;
             }

@@ -86,6 +86,7 @@ public class BattleInfo  {
     }
 
     public int CompareTo(BattleInfo obj){
+        if( this.lastChangeTime == obj.lastChangeTime ) return 0;
         if( this.isCurrent ){
             return this.lastChangeTime > obj.lastChangeTime ? -1 : 1;
         }else{

@@ -142,7 +142,7 @@ public class DragHandeler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEnd
 	}
 
 	public void OnDrop() {
-		if (itemBeingDragged != null || isDraged) {
+		if (itemBeingDragged == null || isDraged) {
 			return;
 		}
 

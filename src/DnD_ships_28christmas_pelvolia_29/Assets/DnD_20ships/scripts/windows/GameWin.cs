@@ -558,11 +558,11 @@ public class GameWin : Window, IHasChanged, IInventoryWinChoise
                     }
                     if (dist < rShip - rBomb && damageMult > 0f)
                     {
-                        summDamage += ship.damage(bomb.damage);
+                        summDamage += ship.damage((int)(bomb.damage * damageMult));
                     }
                     else if (dist < rShip + rBomb && damageMult > 0f)
                     {
-                        summDamage += ship.damage((int)(bomb.damage * 0.5f));
+                        summDamage += ship.damage((int)(bomb.damage * 0.5f * damageMult));
                     }
                 }
             }
@@ -961,15 +961,6 @@ public class GameWin : Window, IHasChanged, IInventoryWinChoise
             lockBombs(false);
             endDrag();
 
-            if (GameManager.instance.isPvp)
-            {
-                Analitycs.senEvent("bomb_in_pvp_used", "item_id", info.item_id);
-            }
-            else
-            {
-                Analitycs.senEvent("bomb_in_mission_used", "item_id", info.item_id);
-            }
-
             foreach (Bomb b in bombSetetAtStep) //перебираем все бомбы сколько за 1 ход
             {
                 if (b.transform.parent == obj.transform)
@@ -1044,6 +1035,14 @@ public class GameWin : Window, IHasChanged, IInventoryWinChoise
                 }
 
                 SoundManager.instanse.placementOnFieldSound();
+                if (GameManager.instance.isPvp)
+                {
+                    Analitycs.senEvent("bomb_in_pvp_used", "item_id", info.item_id);
+                }
+                else
+                {
+                    Analitycs.senEvent("bomb_in_mission_used", "item_id", info.item_id);
+                }
 
                 foreach (KeyValuePair<int, ItemUI> item in itemBtns)//Ищим цепочку одинаковых фантиков(где зажали) и удаляем одну штучку
                 {
@@ -1055,7 +1054,7 @@ public class GameWin : Window, IHasChanged, IInventoryWinChoise
                             itemSlots[item.Key].plus.gameObject.SetActive(true);
 
                             item.Value.dragHanadler.OnEndDrag(null);
-                            Destroy(item.Value.dragHanadler);
+                            Destroy(item.Value.dragHanadler.gameObject);
                             Destroy(item.Value.gameObject);
 
                             itemBtns.Remove(item.Key);
