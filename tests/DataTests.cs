@@ -28,6 +28,11 @@ public class DataTests
         Assert.Equal(4, Saves.instance.getLevel());
         Assert.Equal(3, Saves.instance.getVirtualShopItem("bomb2_1").item_number);
         Assert.Equal(6, Saves.instance.getInventoryOpenSlot("bomb"));
+
+        // whole degrees, as MiniJSON on a device writes a double with no fraction
+        Saves.instance.recreate("{\"Latitide\":0,\"Longditute\":37}");
+        Assert.Equal(0f, Saves.instance.getLatitide());
+        Assert.Equal(37f, Saves.instance.getLongditute());
     }
 
     [Fact]

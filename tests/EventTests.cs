@@ -59,6 +59,19 @@ public class EventTests
     }
 
     [Fact]
+    public void ATaskLevelStartsFromTheEventWindowAfterItsTimeIsUp()
+    {
+        startRegistered(() => ConfigManager.getTaskEventFirstApearTime() + ConfigManager.instance.events.Find(e => e.event_type == "task_event").event_duration - 3 / 60.0);
+        EventItem ei = events.getCurrentEventInfoForType("task_event");
+        System.Threading.Thread.Sleep(3000);
+
+        Assert.Contains(Localization.localize("str_time_is_up"), Game.Do("wait 0.1"));
+        Game.Do("click levelImg1", "click okBtn");
+        Assert.NotNull(Game.Top<GameWin>());
+        Assert.Equal(ei.levelNumbers[0], GameManager.instance.stage_number);
+    }
+
+    [Fact]
     public void FinishingTheFiveTaskLevelsPaysTheGiftOnce()
     {
         startRegistered(() => ConfigManager.getTaskEventFirstApearTime() + 1);
@@ -129,7 +142,7 @@ public class EventTests
     public void QuitSchedulesTheCoinsNotificationAtTheTimersTimeAndNoneWhenNotificationsAreOff()
     {
         Game.Start();
-        DateTime coinsTime = DateTime.UtcNow.Date.AddDays(1).AddHours(12);
+        DateTime coinsTime = DateTime.Today.AddDays(1).AddHours(12).ToUniversalTime();
         PlayerPrefs.SetString("CoinsGetTime", coinsTime.ToString("d/M/yyyy HH:mm:ss", CultureInfo.InvariantCulture));
         double seconds = (coinsTime - DateTime.UtcNow).TotalSeconds;
 

@@ -196,6 +196,26 @@ public class LifeCycleTests
     }
 
     [Fact]
+    public void AMapBadgeLitForDaysGoesOffWhenHidden()
+    {
+        Game.Start();
+        string twoDaysAgo = DateTime.UtcNow.AddDays(-2).ToString("d/M/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+        foreach (string key in new[] { "InviteFriendsBageOn", "ChallengeBageOn", "RaitingBageOn" })
+        {
+            PlayerPrefs.SetString(key, twoDaysAgo);
+        }
+        Assert.True(Saves.isInviteFriendsBageOn() && Saves.isChallengeBageOn() && Saves.isRaitingBageOn());
+
+        Saves.hideInviteFriendsBage();
+        Saves.hideChallengeBage();
+        Saves.hideRaitingBage();
+
+        Assert.False(Saves.isInviteFriendsBageOn());
+        Assert.False(Saves.isChallengeBageOn());
+        Assert.False(Saves.isRaitingBageOn());
+    }
+
+    [Fact]
     public void ASessionPausesLightsTheUserInfoBadgeAfterThreeMinutesReportsOldCrashesAndLogs()
     {
         Game.StartReturning();

@@ -261,9 +261,9 @@ public class LoadAppMediator : MonoBehaviour {
 			time = DateTime.UtcNow.AddMinutes(ConfigManager.getTimeForCoinsTimer());
 		}
 		for(int i = 0;i < 30;i++){
-			if(time.Hour > 22 || time.Hour < 9){//ночью не беспокоим
-				if(time.Hour < 9){
-					time = time.AddHours(9 - time.Hour);
+			if(time.ToLocalTime().Hour > 22 || time.ToLocalTime().Hour < 9){//ночью не беспокоим
+				if(time.ToLocalTime().Hour < 9){
+					time = time.AddHours(9 - time.ToLocalTime().Hour);
 				}else{
 					time = time.AddHours(10);
 				}
@@ -289,9 +289,9 @@ public class LoadAppMediator : MonoBehaviour {
 		if(sci != null && !sci.isReadyToGetCoins()){
 			time = DateTime.UtcNow.AddSeconds(sci.timeToNextGetCoins());
 			for(int i = 0;i < 10;i++){
-				if(time.Hour > 22 || time.Hour < 9){//ночью не беспокоим
-					if(time.Hour < 9){
-						time = time.AddHours(9 - time.Hour);
+				if(time.ToLocalTime().Hour > 22 || time.ToLocalTime().Hour < 9){//ночью не беспокоим
+					if(time.ToLocalTime().Hour < 9){
+						time = time.AddHours(9 - time.ToLocalTime().Hour);
 					}else{
 						time = time.AddHours(10);
 					}

@@ -19,9 +19,7 @@ public class Logger : MonoBehaviour, ILogHandler
 		if(OutputStream == null) return;
 		
 		string TextLine = "logType = " + logType.ToString();
-		foreach (object arg  in args){
-			TextLine = TextLine + "\n " + arg.ToString();
-		}
+		TextLine = TextLine + "\n " + string.Format(format, args);
 
 		if(context != null){
 			TextLine = TextLine + "\n context = " + context.ToString();
@@ -73,7 +71,7 @@ public class Logger : MonoBehaviour, ILogHandler
 		
 	}	
 	
-	void OnDestory()
+	void OnDestroy()
 	{
 		if (OutputStream != null)
 		{

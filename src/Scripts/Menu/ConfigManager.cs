@@ -36,7 +36,7 @@ public class ConfigManager : MonoBehaviour
         updateConfig("user_config");
         updateConfig("event_config");
         updateConfig("wheel_config");
-        updateConfig("event_config");
+        updateConfig("map_config");
         updateConfig("item_config");
     }
 
@@ -51,7 +51,7 @@ public class ConfigManager : MonoBehaviour
             if (diff > 0) {
                 Analitycs.senEvent("Config_download_started", "configType", configType);
                 WebLoader.instanse.loadConfig(link, delegate(string configStr) {
-                    setConfigModifTime(configType, string.Format("{0:d/M/yyyy HH:mm:ss}",modifTime));
+                    setConfigModifTime(configType, string.Format(CultureInfo.InvariantCulture, "{0:d/M/yyyy HH:mm:ss}",modifTime));
                     setConfigStr(configType, configStr);
 
                     configsForUpdate.Add(confName);

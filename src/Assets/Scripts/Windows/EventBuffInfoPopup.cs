@@ -49,7 +49,7 @@ public class EventBuffInfoPopup : Window
         }
         else
         {
-            okClicked();
+            hideSelf(eTranslation.TranslationBottom);
         }
     }
 

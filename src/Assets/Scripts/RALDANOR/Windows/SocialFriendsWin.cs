@@ -136,7 +136,7 @@ public class SocialFriendsWin : Window
             uiInfo.isChecked     = false;
         }
 
-        scroll.rectTransform.sizeDelta      = new Vector2(scroll.rectTransform.rect.width, (resDict.Count / 2 + 0.5f)*105.0f + 200.0f);
+        scroll.rectTransform.sizeDelta      = new Vector2(scroll.rectTransform.rect.width, (resDict.Count / 3 + 0.5f)*105.0f + 200.0f);
     }
 
     public void FriendClicked(UserUIInfo uiInfo)
@@ -183,7 +183,8 @@ public class SocialFriendsWin : Window
                 {
                     WinManager.hideLoader();
                     backClicked();
-                    WinManager.instance.PushWin("Prefabs/Popups/GetCoins", eTranslation.TranslationBottom, 0, true, false).GetComponent<GetCoins>().setCoinsCount(ConfigManager.getInviteRevard());
+                    if(isSuc)
+                        WinManager.instance.PushWin("Prefabs/Popups/GetCoins", eTranslation.TranslationBottom, 0, true, false).GetComponent<GetCoins>().setCoinsCount(ConfigManager.getInviteRevard());
                 }, ids, string.Format(Localization.localize("str_" + socialId + "_invite"), Saves.instance.getPlayerName()));
         }
         else
@@ -193,7 +194,8 @@ public class SocialFriendsWin : Window
                 {
                     WinManager.hideLoader();
                     backClicked();
-                    WinManager.instance.PushWin("Prefabs/Popups/GetCoins", eTranslation.TranslationBottom, 0, true, false).GetComponent<GetCoins>().setCoinsCount(ConfigManager.getInviteRevard());
+                    if(isSuc)
+                        WinManager.instance.PushWin("Prefabs/Popups/GetCoins", eTranslation.TranslationBottom, 0, true, false).GetComponent<GetCoins>().setCoinsCount(ConfigManager.getInviteRevard());
                 }, ids, string.Format(Localization.localize("str_" + socialId + "_invite"), Saves.instance.getPlayerName()));
         }
     }

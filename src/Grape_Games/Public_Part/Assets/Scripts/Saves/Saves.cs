@@ -1294,7 +1294,7 @@ public class Saves
         string key = "Latitide";
         if (userInfo.ContainsKey(key))
         {
-            return (float)(double)userInfo[key];
+            return (float)Convert.ToDouble(userInfo[key]);
         }
         return 0;
     }
@@ -1316,7 +1316,7 @@ public class Saves
         string key = "Longditute";
         if (userInfo.ContainsKey(key))
         {
-            return (float)(double)userInfo[key];
+            return (float)Convert.ToDouble(userInfo[key]);
         }
         return 0;
     }
@@ -1727,7 +1727,7 @@ public class Saves
         if (delta <= 0)
         {
             System.Random rnd = new System.Random();
-            showTime = showTime.AddHours((double)rnd.Next(22, 27));
+            showTime = DateTime.UtcNow.AddHours((double)rnd.Next(22, 27));
 
             strTime = string.Format(CultureInfo.InvariantCulture, "{0:d/M/yyyy HH:mm:ss}", showTime);
             PlayerPrefs.SetString("InviteFriendsBageOn", strTime);
@@ -1775,7 +1775,7 @@ public class Saves
         if (delta <= 0)
         {
             System.Random rnd = new System.Random();
-            showTime = showTime.AddHours((double)rnd.Next(22, 27));
+            showTime = DateTime.UtcNow.AddHours((double)rnd.Next(22, 27));
 
             strTime = string.Format(CultureInfo.InvariantCulture, "{0:d/M/yyyy HH:mm:ss}", showTime);
             PlayerPrefs.SetString("ChallengeBageOn", strTime);
@@ -1822,7 +1822,7 @@ public class Saves
         if (delta <= 0)
         {
             System.Random rnd = new System.Random();
-            showTime = showTime.AddHours((double)rnd.Next(22, 27));
+            showTime = DateTime.UtcNow.AddHours((double)rnd.Next(22, 27));
 
             strTime = string.Format(CultureInfo.InvariantCulture, "{0:d/M/yyyy HH:mm:ss}", showTime);
             PlayerPrefs.SetString("RaitingBageOn", strTime);

@@ -92,7 +92,7 @@ public class EventWin : Window {
 	}
 
 	public override void Update () {
-		if (eventItem != null) {
+		if (eventItem != null && timerLabel.gameObject.activeSelf) {
 			DateTime currentTime = DateTime.UtcNow;
 			TimeSpan span = eventEndTime.Subtract (currentTime);
 			double leftSeconds = span.TotalSeconds;
@@ -100,7 +100,6 @@ public class EventWin : Window {
 			if (leftSeconds > 0) {
 				timerLabel.text = Utils.secondsToHMS (leftSeconds);
 			} else {
-				eventItem = null;	
 				timerLabel.gameObject.SetActive (false);
 				endsAfterLabel.text = Localization.localize ("str_time_is_up");
 			}
