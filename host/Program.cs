@@ -121,8 +121,9 @@ public static class Scene
     {
         int n = 1;
         int hash = spec.LastIndexOf('#');
-        if (hash > 0 && int.TryParse(spec.Substring(hash + 1), out n))
+        if (hash > 0 && int.TryParse(spec.Substring(hash + 1), out int m))
         {
+            n = m;
             spec = spec.Substring(0, hash);
         }
         List<T> found = new List<T>();

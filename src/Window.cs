@@ -162,8 +162,15 @@ public class Window : MonoBehaviour {
 			away.y = homePosition.y + h;
 		}else if(translation == eTranslation.TranslationBottom){
 			away.y = homePosition.y - h;
+		}else if(translation == eTranslation.TranslationLeft){
+			away.x = homePosition.x - image.rectTransform.rect.width;
+		}else if(translation == eTranslation.TranslationRight){
+			away.x = homePosition.x + image.rectTransform.rect.width;
 		}
 		animFrom = isAppearAnim ? image.rectTransform.anchoredPosition : homePosition;
+		if(isAppearAnim && animFrom.Equals(homePosition)){
+			animFrom = away;   // not moved off screen (as a Popup is in winAdded): slides in from away
+		}
 		animTo = isAppearAnim ? homePosition : away;
 	}
 

@@ -99,6 +99,8 @@ public class PvpTests : IDisposable
         new GameSparks.Api.Requests.AuthenticationRequest().SetUserName(Saves.instance.getPlayerLogin()).SetPassword("1").Send((r) => refused = r.HasErrors);
         Headless.Run(0.2f);
         Assert.True(refused);
+        Game.Do("type inputField Alice", "click findBtn", "wait 0.5", "drag " + slot + " bottomDropField 30 40");
+        Assert.Contains("windows: Map > RaitingWin", Game.Do("click readyBtn", "wait 1"));   // the rating, not a random battle
         noExceptions();
     }
 

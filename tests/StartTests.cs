@@ -80,6 +80,8 @@ public class StartTests
         Assert.IsType<Map>(map);
 
         GameObject shop = wm.PushWin(WinType.WinTypeShop);
+        Headless.Run(0.1f);
+        Assert.True(shop.GetComponent<Window>().image.rectTransform.anchoredPosition.y < 0);   // slides in from the bottom
         GameObject popup = wm.PushWin("Prefabs/Popups/TextPopUp", eTranslation.TranslationBottom, 0f, true, false);
         Game.Do("wait 1");
         Assert.Same(shop, wm.GetWinType(WinType.WinTypeShop).gameObject);
@@ -96,5 +98,12 @@ public class StartTests
         Assert.Same(map, wm.getCurrentWindow());
         Game.Do("wait 1");
         Assert.True(shop == null);
+
+        Loader loader = WinManager.showLoader();
+        loader.StartCoroutine(loader.Initialize());   // asked to hide while appearing
+        loader.hideSelf();
+        loader.setAnimation(eTranslation.TranslationNone);
+        Game.Do("wait 1.5");
+        Assert.Same(map, wm.getCurrentWindow());
     }
 }

@@ -40,7 +40,17 @@ public class TutorialTests
     [Fact]
     public void StepsOneToEightThroughTheFirstLevel()
     {
-        firstLevel();
+        string sheet = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources", "Textures", "tutorial.txt");
+        string names = System.IO.File.ReadAllText(sheet);
+        System.IO.File.AppendAllText(sheet, "\ntutorialPersIcon1\n");   // two sprites of one name
+        try
+        {
+            firstLevel();
+        }
+        finally
+        {
+            System.IO.File.WriteAllText(sheet, names);
+        }
         Assert.Equal(3, Saves.instance.getLevelStar(1));
     }
 

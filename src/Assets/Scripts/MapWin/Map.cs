@@ -182,11 +182,11 @@ public class Map : Window {
                 rt.anchorMax = new Vector2(0.5f, 1.0f);
                 rt.anchorMin = new Vector2(0.5f, 1.0f);
                 tmpGo.transform.parent = bt.image.transform.parent;
-                tmpGo.transform.localPosition = new Vector3(bt.image.transform.localPosition.x + 28, bt.image.transform.localPosition.y + 28, 0);
                 rt.SetSiblingIndex(bt.image.rectTransform.GetSiblingIndex() + 1);
                 tmpGo.transform.localScale = new Vector3(1.7f, 1.7f, 1.7f);
                 bt.eventTaskIcon = tmpGo;
             }
+            bt.eventTaskIcon.transform.localPosition = new Vector3(bt.image.transform.localPosition.x + 28, bt.image.transform.localPosition.y + 28, 0);
         }
         else{
              if(bt.eventTaskIcon != null){
@@ -699,7 +699,9 @@ public class Map : Window {
 
             CreateConnectWin connectWin = winGo.GetComponent<CreateConnectWin>();
             connectWin.setBtnDelegate(delegate () {
-                ChallengeBtnClicked();
+                firstTryPVP(delegate () {
+                    RaitingBtnClicked();
+                });
             });
         }
         else if(ServerConnectManager.instance.isConnectionOk == false){

@@ -13,7 +13,7 @@ public class Loader : Window {
 	public override void hideSelf(eTranslation translation = eTranslation.TranslationBottom){
 		if(windowFSM.GetState() == eWinState.WinStateAppear){
 		
-			Invoke ("hideSelf", 1);
+			Invoke ("hideLater", 1);
 			return;
 		}
 		if(windowFSM.GetState() == eWinState.WinStateDisappear){
@@ -23,6 +23,11 @@ public class Loader : Window {
 		WinManager.instance.PullWin(true);
 		PrefabWorkController.Push(gameObject);
 		windowFSM.Advance(eWinState.WinStateDisappeared);
+	}
+
+	// Invoke calls only a method without parameters
+	void hideLater(){
+		hideSelf();
 	}
 
 

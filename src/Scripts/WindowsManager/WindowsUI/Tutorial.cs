@@ -59,7 +59,7 @@ public class Tutorial : Window
                 {
                     Debug.Log(_sprites[i].name);
                 }
-                sprites.Add(_sprites[i].name, _sprites[i]);
+                sprites[_sprites[i].name] = _sprites[i];
             }
         }
         Analitycs.senEvent("TutorialShowState", "step", "step" + state.ToString());
