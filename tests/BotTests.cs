@@ -77,7 +77,7 @@ public class BotTests : IDisposable
     [Fact]
     public void TheBotsAttackShowsItsPopupItsReplayDropsItsBombsOnTheFieldAndRevengeAttacksTheBot()
     {
-        player("ship1_1 30 40, ship1_1 70 60");
+        player("ship1_1 50 50");   // one monster: the bot's three random throws always win, and revenge is offered
         BattleInfo bi = botAttack();
         Assert.Equal(1, Saves.instance.getLevel());
         Assert.InRange(bi.steps.Count, 1, 3);   // the turns of a player attacking a level-1 field, not the bot's level's 10
