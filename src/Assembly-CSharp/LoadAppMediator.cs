@@ -261,9 +261,10 @@ public class LoadAppMediator : MonoBehaviour {
 			time = DateTime.UtcNow.AddMinutes(ConfigManager.getTimeForCoinsTimer());
 		}
 		for(int i = 0;i < 30;i++){
-			if(time.ToLocalTime().Hour > 22 || time.ToLocalTime().Hour < 9){//ночью не беспокоим
-				if(time.ToLocalTime().Hour < 9){
-					time = time.AddHours(9 - time.ToLocalTime().Hour);
+			int hour = time.ToLocalTime().Hour;
+			if(hour > 22 || hour < 9){//ночью не беспокоим
+				if(hour < 9){
+					time = time.AddHours(9 - hour);
 				}else{
 					time = time.AddHours(10);
 				}
@@ -289,9 +290,10 @@ public class LoadAppMediator : MonoBehaviour {
 		if(sci != null && !sci.isReadyToGetCoins()){
 			time = DateTime.UtcNow.AddSeconds(sci.timeToNextGetCoins());
 			for(int i = 0;i < 10;i++){
-				if(time.ToLocalTime().Hour > 22 || time.ToLocalTime().Hour < 9){//ночью не беспокоим
-					if(time.ToLocalTime().Hour < 9){
-						time = time.AddHours(9 - time.ToLocalTime().Hour);
+				int hour = time.ToLocalTime().Hour;
+				if(hour > 22 || hour < 9){//ночью не беспокоим
+					if(hour < 9){
+						time = time.AddHours(9 - hour);
 					}else{
 						time = time.AddHours(10);
 					}

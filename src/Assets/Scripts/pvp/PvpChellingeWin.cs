@@ -84,11 +84,7 @@ public class PvpChellingeWin : Window
         pastBI.Sort((BattleInfo emp1, BattleInfo emp2) => emp1.CompareTo(emp2));
         yield return null;
 
-        pastLabel.gameObject.SetActive(true);
-        if (pastBI.Count == 0)
-        {
-            pastLabel.gameObject.SetActive(false);
-        }
+        pastLabel.gameObject.SetActive(pastBI.Count != 0);
         addChallenges(pastBI, -challengesListElems.Count * 101 + 40);
         yield return null;
     }
