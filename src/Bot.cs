@@ -208,7 +208,7 @@ public class Bot
 			}
 		}
 		// the attacker sees the field upside down: the step keeps the point where it fell on the attacker's screen
-		step.addShipInfo(new BombStepInfo(x, 100 - y, bomb.item_id, damage));
+		step.addBombStepInfo(new BombStepInfo(x, 100 - y, bomb.item_id, damage));
 		challenge.steps.Add(step);
 		challenge.bombShuted(bomb.item_id);
 	}

@@ -79,7 +79,7 @@ public class DataTests
         bi.battleBackImgName = "Background_1_1";
         bi.shipsPlayer2.Add(new ShipMapData() { id = "ship2_1", x = 20, y = 70, HP = 5, shieldHP = 3 });
         GameStep step = new GameStep();
-        step.addShipInfo(new BombStepInfo(20, 70, "bomb1_1", 10));
+        step.addBombStepInfo(new BombStepInfo(20, 70, "bomb1_1", 10));
         step.shipsOnEndStep.Add(new ShipMapData() { id = "ship2_1", x = 20, y = 70, HP = 0, shieldHP = 0 });
         bi.steps.Add(step);
         bi.bombShuted("bomb1_1");

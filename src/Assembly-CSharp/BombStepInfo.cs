@@ -25,10 +25,9 @@ public class BombStepInfo {
 		return data;
 	}
 
-	public static BombStepInfo fromDict(Dictionary<string,object> shipData){
+	public static BombStepInfo fromDict(Dictionary<string,object> bombData){
 
-		BombStepInfo shipInfo = new BombStepInfo(System.Convert.ToInt32(shipData["x"]),System.Convert.ToInt32(shipData["y"]),
-		                                         (string)shipData["bombType"],System.Convert.ToInt32(shipData["damage"]));
-		return shipInfo;
+		return new BombStepInfo(System.Convert.ToInt32(bombData["x"]),System.Convert.ToInt32(bombData["y"]),
+		                                         (string)bombData["bombType"],System.Convert.ToInt32(bombData["damage"]));
 	}
 }

@@ -10,7 +10,7 @@ public class GameStep {
 		bombsInfos = new List<BombStepInfo>();
 	}
 
-	public void addShipInfo(BombStepInfo bsi){
+	public void addBombStepInfo(BombStepInfo bsi){
 		sumDamage += bsi.damage;
 		bombsInfos.Add(bsi);
 	}
@@ -19,11 +19,11 @@ public class GameStep {
 	public Dictionary<string,object> toDict(){
 		Dictionary<string,object> data = new Dictionary<string, object>();
 		data.Add("sumDamage",(long)sumDamage);
-		List<object> swithshBombsData = new List<object>();
+		List<object> bombsData = new List<object>();
 		foreach(BombStepInfo bsi in bombsInfos){
-			swithshBombsData.Add(bsi.toDict());
+			bombsData.Add(bsi.toDict());
 		}
-		data.Add("bombsDicts",swithshBombsData);
+		data.Add("bombsDicts",bombsData);
 		List<object> shipsData = new List<object>();
 		foreach(ShipMapData smd in shipsOnEndStep){
 			shipsData.Add(smd.toDict());
@@ -32,19 +32,19 @@ public class GameStep {
 		return data;
 	}
 	
-	public static GameStep fromDict(Dictionary<string,object> shipData){
+	public static GameStep fromDict(Dictionary<string,object> stepData){
 		
 		GameStep gameStep = new GameStep();
-		gameStep.sumDamage = System.Convert.ToInt32(shipData["sumDamage"]);
+		gameStep.sumDamage = System.Convert.ToInt32(stepData["sumDamage"]);
 		
-		List<object> switshBombsData = (List<object>)shipData["bombsDicts"];
+		List<object> bombsData = (List<object>)stepData["bombsDicts"];
 		
-		foreach(object itemObj in switshBombsData){
+		foreach(object itemObj in bombsData){
 			gameStep.bombsInfos.Add(BombStepInfo.fromDict((Dictionary<string,object>)itemObj));
 		}
 		
-		List<object> switshShipsData = (List<object>)shipData["shipsOnEndStep"];
-		foreach(object itemObj in switshShipsData){
+		List<object> shipsData = (List<object>)stepData["shipsOnEndStep"];
+		foreach(object itemObj in shipsData){
 			gameStep.shipsOnEndStep.Add(ShipMapData.fromDict((Dictionary<string,object>)itemObj));
 		}
 		return gameStep;

@@ -20,11 +20,9 @@ public class Localization {
 	public Localization(){
 		
 		TextAsset config = (TextAsset) Resources.Load("Configs/LinesBomboom");
-		string str = config.text;
-		
-		Dictionary<string,object> Dcodes = Json.Deserialize(str) as Dictionary<string, object>;
+		Dictionary<string,object> configDict = Json.Deserialize(config.text) as Dictionary<string, object>;
 
-		Dictionary<string, object> loc_str = (Dictionary<string,object>)Dcodes["localaized_strings"];
+		Dictionary<string, object> loc_str = (Dictionary<string,object>)configDict["localaized_strings"];
 		foreach(KeyValuePair<string,object> lang_str in loc_str)
 		{						
 			Dictionary<string,string> slang = new Dictionary<string,string>();

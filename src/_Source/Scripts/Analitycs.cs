@@ -36,7 +36,7 @@ public class Analitycs : MonoBehaviour {
 		AppsFlyer.trackEvent (name, value);
 	}
 
-	public static void senEventToPayementAnalitics(string name, Dictionary<string,object> demoOptions = null){
+	public static void senEventToPayementAnalitics(string name, Dictionary<string,object> eventParams = null){
 	}
 
 	public static void senEvent(string name, string secondParamName = "", string secondParam = ""){

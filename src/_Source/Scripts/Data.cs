@@ -282,13 +282,11 @@ public class ShopItem{
 	}
 
 	public double getDeltaTime(){
-		double deltaTime = (startTime.AddMinutes (buffWorkTime) - DateTime.UtcNow).TotalSeconds;
-		return deltaTime;
+		return (startTime.AddMinutes (buffWorkTime) - DateTime.UtcNow).TotalSeconds;
 	}
 
 	public bool isActive(){
-		double deltaTime = getDeltaTime (); 
-		return deltaTime >= 0;
+		return getDeltaTime () >= 0;
 	}
 
 	public float timePercent(){

@@ -310,7 +310,7 @@ public class GameWinPvp : GameWin
 		foreach (Bomb bomb in bombSetetAtStep) {
 			Vector2 pos = GameManager.fieldPosToCoord(bomb.endPosition, new Vector2(topGameField.rect.width, topGameField.rect.height));
 			BombStepInfo bi = new BombStepInfo((int)pos.x, (int)pos.y, bomb.info.item_id, (int)bomb.sumDamage);
-			step.addShipInfo(bi);
+			step.addBombStepInfo(bi);
 			challenge.bombShuted(bomb.info.item_id);
 		}
 		for (int i = 0; i < items.Count; i++) {

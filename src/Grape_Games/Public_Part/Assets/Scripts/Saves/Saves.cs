@@ -57,8 +57,7 @@ public class Saves
 
     string getStrSave()
     {
-        string strSave = (string)Json.Serialize(userInfo);
-        return strSave;
+        return Json.Serialize(userInfo);
     }
 
     public string getStrSaveNoCrypto()
@@ -69,8 +68,7 @@ public class Saves
         if (userInfo.ContainsKey("OreolId")) m["OreolId"] = getOreolId();
         if (userInfo.ContainsKey("Raiting")) m["Raiting"] = getRaiting();
 
-        string strSave = (string)Json.Serialize(m);
-        return strSave;
+        return Json.Serialize(m);
     }
 
     public static void setNextOreolId(int id)
@@ -304,7 +302,7 @@ public class Saves
         return isLocked ? 3 : 2;
     }
 
-    public void setVirtualItemUnlocked(string id, bool l = true)
+    public void setVirtualItemUnlocked(string id, bool unlocked = true)
     {
         Dictionary<string, object> virtualShopItems;
         if (instance.userInfo.ContainsKey("VirtualShopItems"))
@@ -320,7 +318,7 @@ public class Saves
         if (virtualShopItems.ContainsKey(id))
         {
             VirtualShopItem vsi1 = VirtualShopItem.fromDict((Dictionary<string, object>)virtualShopItems[id]);
-            vsi1.isItemLocked = !l;
+            vsi1.isItemLocked = !unlocked;
             virtualShopItems[id] = vsi1.toDict();
             save();
         }
@@ -601,19 +599,19 @@ public class Saves
     }
 
     //session time
-    public void addSessionNumber(int second)
+    public void addSessionNumber(int count)
     {
-        setSessionNumber(getSessionNumber() + second);
+        setSessionNumber(getSessionNumber() + count);
     }
-    public void setSessionNumber(int second)
+    public void setSessionNumber(int sessionNumber)
     {
         if (userInfo.ContainsKey("SessionNumber"))
         {
-            userInfo["SessionNumber"] = (long)second;
+            userInfo["SessionNumber"] = (long)sessionNumber;
         }
         else
         {
-            userInfo.Add("SessionNumber", (long)second);
+            userInfo.Add("SessionNumber", (long)sessionNumber);
         }
     }
     public int getSessionNumber()
@@ -1089,22 +1087,22 @@ public class Saves
     #endregion
 
     #region кол-во бесплатных покупок слота
-    public  void addSlotBuyCount(int addLevel)
+    public  void addSlotBuyCount(int addCount)
     {
-        setSlotBuyCount(getSlotBuyCount()+ addLevel);
+        setSlotBuyCount(getSlotBuyCount()+ addCount);
     }
 
-    public  void setSlotBuyCount(int newLevel)
+    public  void setSlotBuyCount(int newCount)
     {
         string keyS = "SlotBuyCount";
 
         if (!userInfo.ContainsKey(keyS))
         {
-            userInfo.Add(keyS, Crypt.EncodeL(newLevel));
+            userInfo.Add(keyS, Crypt.EncodeL(newCount));
         }
         else
         {
-            userInfo[keyS] = Crypt.EncodeL(newLevel);
+            userInfo[keyS] = Crypt.EncodeL(newCount);
         }
     }
     public  int getSlotBuyCount()
@@ -1862,9 +1860,9 @@ public class Saves
     }
     #endregion
     #region дата регистрации первоначально
-    public static void setRegistrationDate(string insetType)
+    public static void setRegistrationDate(string registrationDate)
     {
-        PlayerPrefs.SetString("RegistrationDate", insetType);
+        PlayerPrefs.SetString("RegistrationDate", registrationDate);
     }
     public static string getRegistrationDate()
     {
