@@ -95,31 +95,31 @@ public class ItemUI : MonoBehaviour {
 	//----------------------------------------
 	public static ItemUI addItemUIToSlot(GameObject slotGO, VirtualShopItem _vsi)
 	{
-		GameObject go1 = null;
+		GameObject go = null;
 		ItemUI iUI = null;
 		if(_vsi.isObstacle) //If it is a decor element, then show as a shadow, and not itemUI
 		{
-			go1 = PrefabWorkController.Instantiate("Prefabs/elements/ObstaclePref");
+			go = PrefabWorkController.Instantiate("Prefabs/elements/ObstaclePref");
 			RectTransform tr = slotGO.transform.FindChild("itemSlotSquared").GetComponent<RectTransform>();
 			tr.gameObject.SetActive(true);
-			go1.transform.SetParent(tr.transform, false);
+			go.transform.SetParent(tr.transform, false);
 			slotGO.transform.FindChild("itemSlot").gameObject.SetActive(false);
-			iUI = go1.GetComponent<ObstacleUI>();
+			iUI = go.GetComponent<ObstacleUI>();
 			iUI.setItemInfo(_vsi);
 			iUI.rt.anchoredPosition = new Vector2(tr.sizeDelta.x / 2, -tr.sizeDelta.y / 2);
 			iUI.setSlotSize(tr.sizeDelta.x);
 		}
 		else //it is item
 		{
-			go1 = PrefabWorkController.Instantiate("Prefabs/elements/ItemPrefab");
+			go = PrefabWorkController.Instantiate("Prefabs/elements/ItemPrefab");
 			Transform tr = slotGO.transform.FindChild("itemSlot");
 			tr.gameObject.SetActive(true);
-			go1.transform.SetParent(tr, false);
+			go.transform.SetParent(tr, false);
 			slotGO.transform.FindChild("itemSlotSquared").gameObject.SetActive(false);
-			iUI = go1.GetComponent<VirtualShopItemUI>();
+			iUI = go.GetComponent<VirtualShopItemUI>();
 			iUI.setItemInfo(_vsi);
 			iUI.rt.anchoredPosition = new Vector2(0, 0);
-			go1.transform.localScale = new Vector3(0.9f, 0.9f, 0.9f);
+			go.transform.localScale = new Vector3(0.9f, 0.9f, 0.9f);
 		}
 		return iUI;
 	}

@@ -38,10 +38,7 @@ public class Obstacle : Item {
 
 	public override float intersect(Vector2 position, float r)
 	{
-		bool touch = isTouch(position, r);
-
-		int i = touch == true ? 1 : 0;
-		return i;
+		return isTouch(position, r) ? 1 : 0;
 	}
 		
 	bool isTouch(Vector2 position, float r)

@@ -58,11 +58,11 @@ public class Ship: Item, ItemColliderDel {
 		positionOnFieldReal = pos;
 		positionOnFieldStatic = pos;
 	
-		GameObject ship = (GameObject)Resources.Load("Prefabs/elements/ItemPrefab");
-		GameObject vsi = GameObject.Instantiate(ship);
-		vsi.transform.SetParent(transform, false);
-		vsi.GetComponent<Image>().rectTransform.anchoredPosition = new Vector2(0, 0);
-		vsiUI = vsi.GetComponent<VirtualShopItemUI>();
+		GameObject itemPrefab = (GameObject)Resources.Load("Prefabs/elements/ItemPrefab");
+		GameObject itemImage = GameObject.Instantiate(itemPrefab);
+		itemImage.transform.SetParent(transform, false);
+		itemImage.GetComponent<Image>().rectTransform.anchoredPosition = new Vector2(0, 0);
+		vsiUI = itemImage.GetComponent<VirtualShopItemUI>();
 		vsiUI.setItemInfo(info);
 		vsiUI.setForGameField();
 		vsiUI.setSize(size);
@@ -134,8 +134,7 @@ public class Ship: Item, ItemColliderDel {
         }
         else if(distance < fullSize)
         {
-            float t = (halfSize + r - distance) / (2 * r);
-            return t;
+            return (halfSize + r - distance) / (2 * r);
         }
         return 0.0f;
     }

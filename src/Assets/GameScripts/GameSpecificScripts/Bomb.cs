@@ -61,13 +61,13 @@ public class Bomb : Item
         GameObject itemImage = PrefabWorkController.Instantiate("Prefabs/elements/ItemPrefab");
 		itemImage.transform.SetParent (transform, false);
         itemImage.GetComponent<Image>().rectTransform.anchoredPosition = new Vector2(0, 0);
-        vsiUI = (VirtualShopItemUI)itemImage.GetComponent<VirtualShopItemUI>();
+        vsiUI = itemImage.GetComponent<VirtualShopItemUI>();
 
 	}
-	public void enablePhysic(bool t)
+	public void enablePhysic(bool enable)
 	{
-        vsiUI.collider.enabled = t;
-		if (!t) 
+        vsiUI.collider.enabled = enable;
+		if (!enable) 
 		{
 			vsiUI.collider.attachedRigidbody.velocity = new Vector2(0,0);
 		}
@@ -127,10 +127,10 @@ public class Bomb : Item
 			TextElem.CreateTextElem(endField.gameObject, Localization.localize("str_damage_absorbed_text"), TextElemApearType.MoveUp).setColor(new Color(1,1,0)).setFontSize(56).setBorderColor(new Color(1,0,0),2);
 
             GameObject animObj = (GameObject)Resources.Load("SpineAnimation/EXPLODE/BlobPrefab");
-			GameObject eft2 = GameObject.Instantiate(animObj) as GameObject;
-			eft2.transform.SetParent(transform.parent, false);
-			eft2.transform.localPosition = transform.localPosition;
-			eft2.transform.SetParent(endField.transform, true);
+			GameObject eft = GameObject.Instantiate(animObj) as GameObject;
+			eft.transform.SetParent(transform.parent, false);
+			eft.transform.localPosition = transform.localPosition;
+			eft.transform.SetParent(endField.transform, true);
         }
         else if(info.isTarget())//target
         {

@@ -88,13 +88,13 @@ public class GameWinPvp : GameWin
 						List<BombStepInfo> bombList = challenge.steps[enemyStepNumber].bombsInfos;
 						BombStepInfo info = bombList[0];
 						Vector2 field_bg_size = new Vector2 (topGameField.rect.width, topGameField.rect.height);
-						Vector2 field_size_half = GameManager.coordToFieldPos (new Vector2 (info.x, info.y), field_bg_size);
+						Vector2 bombFieldPos = GameManager.coordToFieldPos (new Vector2 (info.x, info.y), field_bg_size);
 						preCreatedBomb.dh.transform.SetParent (bottomGameField.transform);
 						preCreatedBomb.sumDamage = info.damage;
 						preCreatedBomb.setItemTypeId (info.bombType);
 						preCreatedBomb.dh.setTypeAndSize (info.bombType, preCreatedBomb.size);
 						preCreatedBomb.getUI().showAnimation();
-						preCreatedBomb.dh.positionOnField = new Vector2 (field_size_half.x, Mathf.Abs (field_bg_size.y + field_size_half.y));
+						preCreatedBomb.dh.positionOnField = new Vector2 (bombFieldPos.x, Mathf.Abs (field_bg_size.y + bombFieldPos.y));
 						preCreatedBomb.dh.isOn = false;
 						preCreatedBomb.hideInfo ();
 						bombSetetAtStep.Add (preCreatedBomb);

@@ -63,16 +63,16 @@ public class DragHandeler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEnd
 		collider = null;
 		if (info.type == VirtualShopItemType.VirtualShopItemTypeShooter
             || info.type == VirtualShopItemType.VirtualShopItemTypeShip) {
-			BoxCollider2D boxCtol = gameObject.GetComponent<BoxCollider2D> ();
-			if (boxCtol != null) {
-				Destroy (boxCtol);
+			BoxCollider2D boxCollider = gameObject.GetComponent<BoxCollider2D> ();
+			if (boxCollider != null) {
+				Destroy (boxCollider);
 			}
-			CircleCollider2D ctol = gameObject.GetComponent<CircleCollider2D> ();
-			if (ctol == null) {
-				ctol = gameObject.AddComponent<CircleCollider2D> ();
+			CircleCollider2D circleCollider = gameObject.GetComponent<CircleCollider2D> ();
+			if (circleCollider == null) {
+				circleCollider = gameObject.AddComponent<CircleCollider2D> ();
 			}
-			ctol.radius = size.x / 2f;
-			collider = ctol;
+			circleCollider.radius = size.x / 2f;
+			collider = circleCollider;
             if (info.type == VirtualShopItemType.VirtualShopItemTypeShooter)
             {
                 gameObject.layer = 10;
@@ -82,16 +82,16 @@ public class DragHandeler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEnd
 				gameObject.layer = 11;
             }
 		} else {
-			CircleCollider2D ctol = gameObject.GetComponent<CircleCollider2D> ();
-			if (ctol != null) {
-				Destroy (ctol);
+			CircleCollider2D circleCollider = gameObject.GetComponent<CircleCollider2D> ();
+			if (circleCollider != null) {
+				Destroy (circleCollider);
 			}
-			BoxCollider2D boxCtol = gameObject.GetComponent<BoxCollider2D> ();
-			if (boxCtol == null) {
-				boxCtol = gameObject.AddComponent<BoxCollider2D> ();
+			BoxCollider2D boxCollider = gameObject.GetComponent<BoxCollider2D> ();
+			if (boxCollider == null) {
+				boxCollider = gameObject.AddComponent<BoxCollider2D> ();
 			}
-			boxCtol.size = size;
-			collider = boxCtol;
+			boxCollider.size = size;
+			collider = boxCollider;
             if (info.type == VirtualShopItemType.VirtualShopItemTypeObstacleLike)
             {
                 gameObject.layer = 9;
@@ -115,9 +115,9 @@ public class DragHandeler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEnd
 		onField = _onField;
 	}
 
-	public void enablePhysic (bool t) {
-		collider.enabled = t;
-		if (!t) {
+	public void enablePhysic (bool enable) {
+		collider.enabled = enable;
+		if (!enable) {
 			collider.attachedRigidbody.velocity = new Vector2 (0f, 0f);
 		}
 	} 
@@ -137,8 +137,8 @@ public class DragHandeler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEnd
 		ShowCross (false);
 	}
 
-	void ShowCross(bool s = true) {
-		aim.gameObject.SetActive (s);
+	void ShowCross(bool show = true) {
+		aim.gameObject.SetActive (show);
 	}
 
 	public void OnDrop() {

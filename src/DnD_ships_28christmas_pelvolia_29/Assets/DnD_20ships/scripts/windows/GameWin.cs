@@ -764,9 +764,9 @@ public class GameWin : Window, IHasChanged, IInventoryWinChoise
 
         itemSlots.Add(si);
 
-        int my = itemSlots.Count-1;// проставляем соответствие метода для каждого слота
+        int slotIndex = itemSlots.Count-1;// проставляем соответствие метода для каждого слота
 
-        si.btn.onClick.AddListener(() => { slotTap(my); });
+        si.btn.onClick.AddListener(() => { slotTap(slotIndex); });
         si.itemSlot.rectTransform.sizeDelta = BombGrid.cellSize;
         si.itemSlotSquared.rectTransform.sizeDelta = BombGrid.cellSize;
         si.itemSlotSquared.gameObject.SetActive(false);
@@ -779,22 +779,22 @@ public class GameWin : Window, IHasChanged, IInventoryWinChoise
 
         avalibleItems.Remove(id); //удаляет фантики со спика фантиков из инвентаря
 
-        ItemUI item1 = ItemUI.addItemUIToSlot(itemSlots[i].go, ConfigManager.instance.getVirtualItemForId(id));
-        item1.setCount(count);
-        item1.setForGameField();
-        item1.setSize(BombGrid.cellSize);
-        item1.showAnimation();
-        itemSlots[i].SetItem(item1);
-        itemBtns.Add(i, item1);
+        ItemUI itemUI = ItemUI.addItemUIToSlot(itemSlots[i].go, ConfigManager.instance.getVirtualItemForId(id));
+        itemUI.setCount(count);
+        itemUI.setForGameField();
+        itemUI.setSize(BombGrid.cellSize);
+        itemUI.showAnimation();
+        itemSlots[i].SetItem(itemUI);
+        itemBtns.Add(i, itemUI);
 
         GameObject go = GameObject.Instantiate(dragElemPrefab);
-        DragHandeler item1Dragable = go.GetComponent<DragHandeler>();
-        item1.dragHanadler = item1Dragable;
-        item1Dragable.transform.SetParent(itemSlots[i].go.transform, false);
-        item1Dragable.init();
-        item1Dragable.setTypeAndSize(id, BombGrid.cellSize);
-        item1Dragable.positionOnField = new Vector2(BombGrid.cellSize.x / 2f, -BombGrid.cellSize.y / 2f);
-        item1Dragable.removeTouchDelegate();
+        DragHandeler itemDragHandler = go.GetComponent<DragHandeler>();
+        itemUI.dragHanadler = itemDragHandler;
+        itemDragHandler.transform.SetParent(itemSlots[i].go.transform, false);
+        itemDragHandler.init();
+        itemDragHandler.setTypeAndSize(id, BombGrid.cellSize);
+        itemDragHandler.positionOnField = new Vector2(BombGrid.cellSize.x / 2f, -BombGrid.cellSize.y / 2f);
+        itemDragHandler.removeTouchDelegate();
     }
 
     public Bomb addBomb(string id, Vector2 pos, bool idDragged = false)//создаем пустую базу для бомбы + дрэгабл для нее 
@@ -877,11 +877,11 @@ public class GameWin : Window, IHasChanged, IInventoryWinChoise
         items.Add(o);
     }
 
-    protected void lockBombs(bool t = true)//лочим панель с бомбами во время игрового процесса
+    protected void lockBombs(bool isLocked = true)//лочим панель с бомбами во время игрового процесса
     {
         foreach (KeyValuePair<int, ItemUI> item in itemBtns)
         {
-            item.Value.dragHanadler.GetComponent<DragHandeler>().isOn = !t;
+            item.Value.dragHanadler.GetComponent<DragHandeler>().isOn = !isLocked;
         }
     }
 
@@ -912,17 +912,17 @@ public class GameWin : Window, IHasChanged, IInventoryWinChoise
     {
         if (info.item_type.Equals("bomb"))//если бомба то мы ее добавляем и ассоциируем с индексами(для понимания с какой кнопкой работаем)
         {
-            bool t = false;
+            bool isFound = false;
             foreach (KeyValuePair<int, ItemUI> item in itemBtns)
             {
                 if (item.Value.vsi.item_id.Equals(info.item_id))
                 {
                     item.Value.addCount(1);
-                    t = true;
+                    isFound = true;
                 }
             }
 
-            if (!t)
+            if (!isFound)
             {
                 if (avalibleItems.ContainsKey(info.item_id))
                 {
@@ -965,31 +965,28 @@ public class GameWin : Window, IHasChanged, IInventoryWinChoise
             {
                 if (b.transform.parent == obj.transform)
                 {
-                    bool isFind1 = false;
+                    bool isFound = false;
                     foreach (KeyValuePair<int, ItemUI> item in itemBtns) //ищем такую же бомбу на панели
                     {
                         if (item.Value.vsi.item_id.Equals(info.item_id))
                         {
                             item.Value.addCount(1);// -реверс на первую панель
-                            isFind1 = true;
+                            isFound = true;
                         }
                     }
-                    if (!isFind1)
+                    if (!isFound)
                     {
                         for (int i = 0; i < 5; i++)          // если нет то идет подрубка к первой панеле
                         {
-                            if ((itemSlots[i].item == null) && !isFind1)
+                            if ((itemSlots[i].item == null) && !isFound)
                             {
-                                isFind1 = true;
-                                BombMapData bmd = new BombMapData();
-                                bmd.count = 1;
-                                bmd.type = info.item_id;
-                                addItemBtn(i, bmd.type, bmd.count); // создание фантика - на панельке с фантиками добавляется фантик
+                                isFound = true;
+                                addItemBtn(i, info.item_id, 1); // создание фантика - на панельке с фантиками добавляется фантик
                             }
                         }
                     }
 
-                    if (!isFind1)//если на панели не удалось примонтировать то возвращаем в доступные
+                    if (!isFound)//если на панели не удалось примонтировать то возвращаем в доступные
                     {
                         if (avalibleItems.ContainsKey(info.item_id))
                         {
@@ -1126,8 +1123,8 @@ public class GameWin : Window, IHasChanged, IInventoryWinChoise
             if (Saves.instance.getLastComplitedLevel() <= ConfigManager.getLastLevelTargetHint())//если меньше подпахиваемся
             {
                 float bottomGrey = bottomGameField.rect.height;
-                float nf = (WinManager.instance.winSize.y - bottomGrey - 14f) * WinManager.instance.getConvasScale;
-                targetImage.transform.position = new Vector3(dh.transform.position.x, nf + (nf - dh.transform.position.y), dh.transform.position.z);
+                float mirrorY = (WinManager.instance.winSize.y - bottomGrey - 14f) * WinManager.instance.getConvasScale;
+                targetImage.transform.position = new Vector3(dh.transform.position.x, mirrorY + (mirrorY - dh.transform.position.y), dh.transform.position.z);
             }
         }
     }

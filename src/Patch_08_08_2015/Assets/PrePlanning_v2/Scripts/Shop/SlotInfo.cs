@@ -18,9 +18,9 @@ public class SlotInfo {
 
 		sInfo.go = PrefabWorkController.Instantiate ("Prefabs/elements/InventorySlot");
 		sInfo.rt = sInfo.go.GetComponent<RectTransform> ();
-		sInfo.plus = (Image) sInfo.go.transform.FindChild ("plus").GetComponent<Image> ();
-		sInfo.itemSlotSquared = (Image) sInfo.go.transform.FindChild ("itemSlotSquared").GetComponent<Image> ();
-		sInfo.itemSlot = (Image) sInfo.go.transform.FindChild ("itemSlot").GetComponent<Image> ();
+		sInfo.plus = sInfo.go.transform.FindChild ("plus").GetComponent<Image> ();
+		sInfo.itemSlotSquared = sInfo.go.transform.FindChild ("itemSlotSquared").GetComponent<Image> ();
+		sInfo.itemSlot = sInfo.go.transform.FindChild ("itemSlot").GetComponent<Image> ();
 		sInfo.rt.anchoredPosition = new Vector2 (0, 0);
 		sInfo.plus.gameObject.SetActive (true);
 		sInfo.itemSlotSquared.gameObject.SetActive(true);
