@@ -32,21 +32,21 @@ public class PvpUserListWin : Window
             float lat2 = Saves.instance.getLatitide() * Mathf.PI / 180f;
             float long2 = Saves.instance.getLongditute() * Mathf.PI / 180f;
             float dLong = long1 - long2;
-            float df = Mathf.Acos(Mathf.Sin(lat1) * Mathf.Sin(lat2) + Mathf.Cos(lat1) * Mathf.Cos(lat2) * Mathf.Cos(dLong));
+            float angle = Mathf.Acos(Mathf.Sin(lat1) * Mathf.Sin(lat2) + Mathf.Cos(lat1) * Mathf.Cos(lat2) * Mathf.Cos(dLong));
 
-            int dRad = (int)(df * 6372795f);
+            int distance = (int)(angle * 6372795f);
 
             Debug.Log("userInfo.Latitide = " + userInfo.Latitide.ToString() + " userInfo.Longditute = " + userInfo.Longditute.ToString() +
                        " Saves.instance.getLatitide() = " + Saves.instance.getLatitide() + " Saves.instance.getLongditute() = " + Saves.instance.getLongditute() +
-                       " df = " + df.ToString());
+                       " angle = " + angle.ToString());
 
-            if (dRad > 1000)
-                bottomLabel.text = (dRad / 1000).ToString() + Localization.localize("str_dist_km");
+            if (distance > 1000)
+                bottomLabel.text = (distance / 1000).ToString() + Localization.localize("str_dist_km");
             else
-                if (dRad < 100)
+                if (distance < 100)
                     bottomLabel.text = Localization.localize("str_dist_close");
                 else
-                    bottomLabel.text = dRad.ToString() + Localization.localize("str_dist_m");
+                    bottomLabel.text = distance.ToString() + Localization.localize("str_dist_m");
 
             avatar.sprite = WinManager.instance.getSprite(userInfo.avatarName, "userInfoPvpOrelIcon");
         });
@@ -96,14 +96,14 @@ public class PvpUserListWin : Window
 
     private void fillUserListGUI(fillUserDelegate del)
     {
-        GameObject obj = (GameObject)Resources.Load("Prefabs/pvp/favoriteClickedTableElem");
+        GameObject elemPrefab = (GameObject)Resources.Load("Prefabs/pvp/favoriteClickedTableElem");
 
         int c = users.Count;
         for (int i = 0; i < c; i++)
         {
             UserInfo userInfo = users[i];
 
-            GameObject tableElem = Instantiate(obj);
+            GameObject tableElem = Instantiate(elemPrefab);
             tableElem.transform.SetParent(scroll.gameObject.transform, false);
             Button button = tableElem.GetComponent<Button>();
             button.image.rectTransform.anchoredPosition = new Vector2(4f, -101f * (i + 0.5f) - 200);

@@ -49,24 +49,24 @@ public class RaitingWin : Window
 			}
 		}
 
-		users.Sort((UserInfo emp1, UserInfo emp2) => emp1.RaiteCompareTo(emp2));
+		users.Sort((UserInfo x, UserInfo y) => x.RaiteCompareTo(y));
 
-		GameObject obj = (GameObject)Resources.Load("Prefabs/elements/RaitingElem");
+		GameObject elemPrefab = (GameObject)Resources.Load("Prefabs/elements/RaitingElem");
 		int count = 0;
-		bool playerClicked = false;
+		bool yourRaitingPlaced = false;
 		for (int i = 0; i < users.Count; i++) {
 			UserInfo user = users[i];
 
-			if (Mathf.Abs(user.raitePos - currentUser.raitePos) <= ConfigManager.countAroundUsersInRaiting() && !playerClicked) {
+			if (Mathf.Abs(user.raitePos - currentUser.raitePos) <= ConfigManager.countAroundUsersInRaiting() && !yourRaitingPlaced) {
 				count++;
-				playerClicked = true;
+				yourRaitingPlaced = true;
 				scroll.transform.FindChild ("randomEnemys").gameObject.SetActive (i != 0);
 				Image line =  scroll.transform.FindChild ("yourRaiting").GetComponent<Image> ();
 				line.rectTransform.anchoredPosition = new Vector2 (0f, -100f * (i + 0.7f) - 210f);
 			}
 
 
-			GameObject raitingElem = GameObject.Instantiate(obj) as GameObject;
+			GameObject raitingElem = GameObject.Instantiate(elemPrefab) as GameObject;
             raitingElem.transform.SetParent(scroll.gameObject.transform, false);
 			Text nameLabel = raitingElem.transform.FindChild ("nameLabel").GetComponent<Text> ();
 			nameLabel.text = user.userName;
@@ -93,7 +93,7 @@ public class RaitingWin : Window
 			} else {
 				back.color = new Color (0.36470588235294117647058823529412f, 0.76078431372549019607843137254902f, 0.83529411764705882352941176470588f);
 			}
-            back.rectTransform.anchoredPosition = new Vector2(0f, -100f * (i + 0.7f) - 190 - ((playerClicked) ? 1 : 0) * 150);
+            back.rectTransform.anchoredPosition = new Vector2(0f, -100f * (i + 0.7f) - 190 - ((yourRaitingPlaced) ? 1 : 0) * 150);
 			count++; 
 
 			Image personalStat = victory.transform.FindChild("Image").GetComponent<Image>();

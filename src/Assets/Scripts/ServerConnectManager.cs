@@ -79,9 +79,9 @@ public class ServerConnectManager : MonoBehaviour
 
     private void InternetAvailibleTest()
     {
-        StartCoroutine(checkInternetConnection((isInt) =>
+        StartCoroutine(checkInternetConnection((isAvailable) =>
         {
-            _isInternetAvailible = isInt;
+            _isInternetAvailible = isAvailable;
         }));
     }
 
@@ -227,8 +227,7 @@ public class ServerConnectManager : MonoBehaviour
 
 
                     var dict = (Dictionary<string, object>)Json.Deserialize(response.ScriptData.JSON);
-                    UserInfo ui = UserInfo.fromDict(dict);
-                    del(ui, true);
+                    del(UserInfo.fromDict(dict), true);
 
                     return;
                 }
@@ -264,8 +263,7 @@ public class ServerConnectManager : MonoBehaviour
                 {
 
                     var dict = (Dictionary<string, object>)Json.Deserialize(response.ScriptData.JSON);
-                    UserInfo ui = UserInfo.fromDict(dict);
-                    del(ui, true);
+                    del(UserInfo.fromDict(dict), true);
                     return;
                 }
 
@@ -375,9 +373,9 @@ public class ServerConnectManager : MonoBehaviour
 
 
 
-    private void GameSparksAvailable(bool f)
+    private void GameSparksAvailable(bool available)
     {
-        if (f)
+        if (available)
         {
             Debug.Log("=============================  GameSparksAvailable  =========================");
             if (getPlayerName().Length < 1)
@@ -497,7 +495,7 @@ public class ServerConnectManager : MonoBehaviour
             {
                 if (!response.HasErrors)
                 {
-                    del(configType, (DateTime)response.LastModified.Value, response.Url);
+                    del(configType, response.LastModified.Value, response.Url);
                 }
             });
     }

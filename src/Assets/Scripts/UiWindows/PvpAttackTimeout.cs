@@ -22,7 +22,7 @@ public class PvpAttackTimeout: Popup
 
     private DateTime startTime;
     private UserInfo ui;
-    private double delta = 1;
+    private double secondsLeft = 1;
 
 
 	public override void Start()
@@ -55,11 +55,9 @@ public class PvpAttackTimeout: Popup
     private void Update()
     {
         base.Update();
-        if (delta > 0)
+        if (secondsLeft > 0)
         {
-            DateTime currentTime = DateTime.UtcNow;
-
-            double seconds = ConfigManager.getPVPAttackTimout() - (currentTime - startTime).TotalSeconds;
+            double seconds = ConfigManager.getPVPAttackTimout() - (DateTime.UtcNow - startTime).TotalSeconds;
             if (seconds > 0)
             {
                 timeLabel.text = Utils.secondsToHMS(seconds);
@@ -71,7 +69,7 @@ public class PvpAttackTimeout: Popup
             }
             
 
-            delta = seconds;
+            secondsLeft = seconds;
            
         }
     }
@@ -82,7 +80,7 @@ public class PvpAttackTimeout: Popup
         backClicked();
 
 
-        if (delta <= 0)
+        if (secondsLeft <= 0)
         {
             PVPController.instance.CreateChallenge(ui, null);
         }

@@ -14,21 +14,21 @@ public class PvpFAQ : Window
     {
         yield return StartCoroutine(base.Initialize());
 
-        GameObject favoriteTableElemnPrefab = (GameObject)Resources.Load("Prefabs/pvp/pvpFAQElem");
+        GameObject faqElemPrefab = (GameObject)Resources.Load("Prefabs/pvp/pvpFAQElem");
         title.text = Localization.localize("str_instructions");
 
         for (int i = 1; i <= 10; i++)
         {
-            GameObject favoriteObj = Instantiate(favoriteTableElemnPrefab);
-            favoriteObj.transform.SetParent(scroll.gameObject.transform, false);
+            GameObject faqElem = Instantiate(faqElemPrefab);
+            faqElem.transform.SetParent(scroll.gameObject.transform, false);
 
-            Image background = favoriteObj.GetComponent<Image>();
+            Image background = faqElem.GetComponent<Image>();
             background.rectTransform.anchoredPosition = new Vector2(0, -110 * (i + 0.5f) - 10);
 
             if (i % 2 > 0)
                 background.color = new Color(1f, 1f, 1f, 0f);
 
-            Text text = favoriteObj.transform.FindChild("text").GetComponent<Text>();
+            Text text = faqElem.transform.FindChild("text").GetComponent<Text>();
 
             text.text = Localization.localize("str_faq_pvp_" + i.ToString());
         }

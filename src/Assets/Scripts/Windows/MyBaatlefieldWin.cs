@@ -21,13 +21,13 @@ public class MyBaatlefieldWin : GameWinPvp
             BombGrid.spacing = new Vector2(10f,10f);
             BombGrid.GetComponent<RectTransform>().sizeDelta = new Vector2((shipSize + BombGrid.spacing.x) * 3 + 20, shipSize * 2.3f);
             RectTransform rt = BombGrid.GetComponent<RectTransform>();
-            Vector2 rtapv = rt.anchoredPosition;
-            Vector2 rtsizeD = rt.rect.size;
+            Vector2 gridPos = rt.anchoredPosition;
+            Vector2 gridSize = rt.rect.size;
             if (readyBtn != null)
             {
                 readyBtn.rt.anchoredPosition = new Vector2( 
-                    rtapv.x - WinManager.instance.winSize.x / 2  + shipSize + BombGrid.spacing.x,
-                    rtapv.y + rtsizeD.y / 2 - shipSize / 2 + BombGrid.spacing.y/2);
+                    gridPos.x - WinManager.instance.winSize.x / 2  + shipSize + BombGrid.spacing.x,
+                    gridPos.y + gridSize.y / 2 - shipSize / 2 + BombGrid.spacing.y/2);
                 readyBtn.transform.localScale = new Vector3(shipSize / 75f, shipSize / 75f, 1f);
             }
         }
@@ -99,19 +99,19 @@ public class MyBaatlefieldWin : GameWinPvp
         return false;
     }
 
-    protected void lockShips(bool t = true)
+    protected void lockShips(bool isLocked = true)
     {
         foreach (KeyValuePair<int, ItemUI> pair in itemBtns)
         {
-            pair.Value.dragHanadler.GetComponent<DragHandeler>().isOn = !t;
+            pair.Value.dragHanadler.GetComponent<DragHandeler>().isOn = !isLocked;
         }
     }
 
     protected void addShipBtnsFromSave()
     {
             avalibleItems = new Dictionary<string,VirtualShopItem>(Saves.instance.getVirtualShopItemsForType("ship"));
-            Dictionary<string, VirtualShopItem> tempDcit = Saves.instance.getVirtualShopItemsForType("obstacle");
-            foreach (KeyValuePair<string, VirtualShopItem> pair in tempDcit)
+            Dictionary<string, VirtualShopItem> obstacles = Saves.instance.getVirtualShopItemsForType("obstacle");
+            foreach (KeyValuePair<string, VirtualShopItem> pair in obstacles)
             {
                 avalibleItems.Add(pair.Key, pair.Value); 
             }
@@ -221,9 +221,9 @@ public class MyBaatlefieldWin : GameWinPvp
                 smd.y = (int)pos.y;
                 if (item.type == VirtualShopItemType.VirtualShopItemTypeShip)
                 {
-                    Ship star1 = (Ship)item;
-                    smd.HP = star1.hp;
-                    smd.shieldHP = star1.shieldHP;
+                    Ship ship = (Ship)item;
+                    smd.HP = ship.hp;
+                    smd.shieldHP = ship.shieldHP;
                 }
                 disposal.Add(smd);
             }

@@ -73,7 +73,7 @@ public class PvpChellingeWin : Window
 
 
         List<BattleInfo> currentBI = PVPController.instance.getCurrentChallenges();
-        currentBI.Sort((BattleInfo emp1, BattleInfo emp2) => emp1.CompareTo(emp2));
+        currentBI.Sort((BattleInfo x, BattleInfo y) => x.CompareTo(y));
         addChallenges(currentBI, 0);
 
         pastLabel.rectTransform.anchoredPosition = new Vector2(currentLabel.rectTransform.anchoredPosition.x, -challengesListElems.Count * 101 - 600);
@@ -81,7 +81,7 @@ public class PvpChellingeWin : Window
 
 
         List<BattleInfo> pastBI = PVPController.instance.getPastChallenges();
-        pastBI.Sort((BattleInfo emp1, BattleInfo emp2) => emp1.CompareTo(emp2));
+        pastBI.Sort((BattleInfo x, BattleInfo y) => x.CompareTo(y));
         yield return null;
 
         pastLabel.gameObject.SetActive(pastBI.Count != 0);
@@ -169,13 +169,13 @@ public class PvpChellingeWin : Window
 
 
             Image back = ble.challengeObj.transform.FindChild("Image").GetComponent<Image>();
-            Gradient colors1 = back.GetComponent<Gradient>();
+            Gradient backGradient = back.GetComponent<Gradient>();
 
             if (challengesInfo.isWin)
             {
-                colors1.StartColor = new Color(0.6431373f, 0.81960785f, 0.12941177f); ;
-                colors1.EndColor = new Color(0.23921569f, 0.62352943f, 0.17254902f);
-                colors1.ApplyProperties();
+                backGradient.StartColor = new Color(0.6431373f, 0.81960785f, 0.12941177f); ;
+                backGradient.EndColor = new Color(0.23921569f, 0.62352943f, 0.17254902f);
+                backGradient.ApplyProperties();
 
                 defeatLabel.gameObject.SetActive(false);
 
@@ -184,9 +184,9 @@ public class PvpChellingeWin : Window
             }
             else
             {
-                colors1.StartColor = new Color(0.98039216f, 0f, 0f);
-                colors1.EndColor = new Color(0.5764706f, 0f, 0f);
-                colors1.ApplyProperties();
+                backGradient.StartColor = new Color(0.98039216f, 0f, 0f);
+                backGradient.EndColor = new Color(0.5764706f, 0f, 0f);
+                backGradient.ApplyProperties();
 
                 victory.SetActive(false);
                 defeatLabel.text = Localization.localize("str_defeat");

@@ -32,8 +32,7 @@ public class BattleInfo  {
     public Dictionary<string, int> usedBombs = new Dictionary<string, int>();
     
     static public int getStepsCount(string challengesId){
-        BattleInfo bi = PVPController.instance.getChallengeById( challengesId );
-        return bi.getStepsCount();
+        return PVPController.instance.getChallengeById( challengesId ).getStepsCount();
     }
     
     public int getStepsCount(){
@@ -245,8 +244,7 @@ public class BattleInfo  {
     }
     
     public static BattleInfo fromString(string str){
-        Dictionary<string, object> deserializedDict = Json.Deserialize(str)as Dictionary<string, object>;
-        return fromDictionary(deserializedDict);
+        return fromDictionary(Json.Deserialize(str)as Dictionary<string, object>);
     }
     
     public static BattleInfo fromDictionary(Dictionary<string, object> challengeInfo) {
@@ -273,8 +271,7 @@ public class BattleInfo  {
         bi.sumHP = System.Convert.ToInt32(challengeInfo["sumHP"]);
         bi.experiense = System.Convert.ToInt32(challengeInfo["experiense"]);
 
-        DateTime timeOfSendBattleInfo = DateTime.ParseExact((string)challengeInfo["lastChangeTime"], "d/M/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
-        bi.lastChangeTime = timeOfSendBattleInfo;
+        bi.lastChangeTime = DateTime.ParseExact((string)challengeInfo["lastChangeTime"], "d/M/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
         
         List<object> stepsInfos = (List<object>)challengeInfo["stepsInfos"];
         foreach(object obj in stepsInfos){
