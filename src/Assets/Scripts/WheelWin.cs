@@ -61,7 +61,7 @@ public class WheelWin : Window
             playBtnBackImg.color = new Color(0.5f, 0.5f, 0.5f, 1);
         }
 
-        GameObject lbPrefab = (GameObject)Resources.Load("Prefabs/elements/ItemPrefab");
+        GameObject itemPrefab = (GameObject)Resources.Load("Prefabs/elements/ItemPrefab");
 
         int circleSize = 630;
 
@@ -96,9 +96,9 @@ public class WheelWin : Window
             VirtualShopItem vsi = ConfigManager.instance.getVirtualItemForId(ws.item_id);
             if (!vsi.item_type.Equals("coin"))
             {
-                GameObject lb = Instantiate(lbPrefab);
-                lb.transform.SetParent(goIcon.transform, false);
-                VirtualShopItemUI vsiUI = lb.GetComponent<VirtualShopItemUI>();
+                GameObject itemGO = Instantiate(itemPrefab);
+                itemGO.transform.SetParent(goIcon.transform, false);
+                VirtualShopItemUI vsiUI = itemGO.GetComponent<VirtualShopItemUI>();
                 vsiUI.setItemInfo(vsi);
                 vsiUI.rt.anchoredPosition = new Vector2(0, 0);
             }
@@ -296,17 +296,17 @@ public class WheelWin : Window
 
     public static void fillWheel()
     {
-        Dictionary<string, VirtualShopItem> list = ConfigManager.instance.getVirtualItemsForLevlLess(Saves.instance.getLevel() + ConfigManager.getWheelDeltaLevelCoeff(), ConfigManager.getWheelItemLevelCoeff());
+        Dictionary<string, VirtualShopItem> items = ConfigManager.instance.getVirtualItemsForLevlLess(Saves.instance.getLevel() + ConfigManager.getWheelDeltaLevelCoeff(), ConfigManager.getWheelItemLevelCoeff());
 
         float c = ConfigManager.getWheelItemPosibilityCoeff();
 
         float maxOdds = 0;
-        foreach (var item in list)
+        foreach (var item in items)
         {
             maxOdds += 100f / item.Value.item_price * c;
         }
 
-        List<WheelSector> ws = new List<WheelSector>();
+        List<WheelSector> sectors = new List<WheelSector>();
 
         int maxPrice = 0;
         for (int i = 0; i < 12; i++)
@@ -315,7 +315,7 @@ public class WheelWin : Window
             float rnd = Utils.RandomValue(0, (int)(maxOdds * 1000)) / 1000f;
             float sum = 0;
             VirtualShopItem itemSelect = null;
-            foreach (var item in list)
+            foreach (var item in items)
             {
                 itemSelect = item.Value;
                 sum += 100f / item.Value.item_price * c;
@@ -330,23 +330,23 @@ public class WheelWin : Window
 
             wsItem.item_id = itemSelect.item_id;
             maxPrice += itemSelect.item_price;
-            ws.Add(wsItem);
+            sectors.Add(wsItem);
         }
 
         float maxCount = 0;
         for (int i = 0; i < 12; i++)
         {
-            maxCount += (float)maxPrice / ConfigManager.instance.getVirtualItemForId(ws[i].item_id).item_price;
+            maxCount += (float)maxPrice / ConfigManager.instance.getVirtualItemForId(sectors[i].item_id).item_price;
         }
 
         float percent = 0;
         for (int i = 0; i < 12; i++)
         {
-            ws[i].item_chance = maxPrice * 100 / (ConfigManager.instance.getVirtualItemForId(ws[i].item_id).item_price * maxCount);
-            percent += ws[i].item_chance;
+            sectors[i].item_chance = maxPrice * 100 / (ConfigManager.instance.getVirtualItemForId(sectors[i].item_id).item_price * maxCount);
+            percent += sectors[i].item_chance;
         }
 
-        Saves.instance.setWheelSectors(ws);
+        Saves.instance.setWheelSectors(sectors);
     }
 
 }

@@ -41,15 +41,15 @@ public class NoSlots : Popup
         costLabel.text = cost.ToString() + " " + Localization.localize("str_buy");
         lockLabel.text = Localization.localize("str_lock_item");
 
-        GameObject go1 = (GameObject)PrefabWorkController.Instantiate("Prefabs/elements/InventorySlot");
-        go1.transform.SetParent(virtualItemBack.transform, false);
-        go1.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, 0f);
-        go1.transform.FindChild("plus").gameObject.SetActive(false);
-        go1.transform.FindChild("nameLabel").gameObject.SetActive(false);
-        go1.transform.FindChild("locked").gameObject.SetActive(false);
+        GameObject slot = PrefabWorkController.Instantiate("Prefabs/elements/InventorySlot");
+        slot.transform.SetParent(virtualItemBack.transform, false);
+        slot.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, 0f);
+        slot.transform.FindChild("plus").gameObject.SetActive(false);
+        slot.transform.FindChild("nameLabel").gameObject.SetActive(false);
+        slot.transform.FindChild("locked").gameObject.SetActive(false);
 
 
-        ItemUI iui = ItemUI.addItemUIToSlot(go1, vsi);
+        ItemUI iui = ItemUI.addItemUIToSlot(slot, vsi);
 
         nameLabel.text = iui.getLocalizedName();
         availableLevelLabel.text = Localization.localize("str_availible_level") + ":";

@@ -279,9 +279,9 @@ public class ShopWin : Window
         if (Saves.instance.getCoins() >= virtualShopItems[id].item_price)
         {
             Saves.instance.addCoins(-virtualShopItems[id].item_price); 
-            int i       = Saves.instance.addVirtualShopItem(virtualShopItems[id], virtualShopItems[id].item_number);
+            int addResult = Saves.instance.addVirtualShopItem(virtualShopItems[id], virtualShopItems[id].item_number);
 
-            if(i == 2)
+            if(addResult == 2)
             {
                 WinManager.instance.PushWin("Prefabs/Popups/getItem", eTranslation.TranslationBottom, 0, true, false).GetComponent<GetItem>().setItemId(virtualShopItems[id].item_id);
                 if (virtualItemBuyDel != null)
@@ -289,7 +289,7 @@ public class ShopWin : Window
                     virtualItemBuyDel(virtualShopItems[id]);
                 }
             }
-            else if(i == 3)
+            else if(addResult == 3)
             {
                 WinManager.instance.PushWin("Prefabs/Popups/noSlots", eTranslation.TranslationBottom, 0, true, false).GetComponent<NoSlots>().setItemId(virtualShopItems[id].item_id);
             }
@@ -298,28 +298,28 @@ public class ShopWin : Window
             {
                 Analitycs.senEvent("bought_monster", "item_id", id);
 
-                string eventName1                       = "bought_monster";
-                var parameters1                         = new Dictionary<string, object>();
-                parameters1.Add("item_id", virtualShopItems[id].item_id);
-                Analitycs.senEventToPayementAnalitics(eventName1, parameters1);
+                string eventName                       = "bought_monster";
+                var parameters                         = new Dictionary<string, object>();
+                parameters.Add("item_id", virtualShopItems[id].item_id);
+                Analitycs.senEventToPayementAnalitics(eventName, parameters);
             }
             else if(virtualShopItems[id].type == VirtualShopItemType.VirtualShopItemTypeBomb)
             {
                 Analitycs.senEvent("bought_bomb", "item_id", id);
 
-                string eventName2                       = "bought_bomb";
-                var parameters2                         = new Dictionary<string, object>();
-                parameters2.Add("item_id", virtualShopItems[id].item_id);
-                Analitycs.senEventToPayementAnalitics(eventName2, parameters2);
+                string eventName                       = "bought_bomb";
+                var parameters                         = new Dictionary<string, object>();
+                parameters.Add("item_id", virtualShopItems[id].item_id);
+                Analitycs.senEventToPayementAnalitics(eventName, parameters);
             }
             else
             {
                 Analitycs.senEvent("bought_obstacle", "item_id", id);
 
-                string eventName3                       = "bought_obstacle";
-                var parameters3                         = new Dictionary<string, object>();
-                parameters3.Add("item_id", virtualShopItems[id].item_id);
-                Analitycs.senEventToPayementAnalitics(eventName3, parameters3);
+                string eventName                       = "bought_obstacle";
+                var parameters                         = new Dictionary<string, object>();
+                parameters.Add("item_id", virtualShopItems[id].item_id);
+                Analitycs.senEventToPayementAnalitics(eventName, parameters);
             }
             StartCoroutine(active());
         }

@@ -406,8 +406,8 @@ public class InventoryWin : Window {
             Button slotBtn = slot.GetComponent<Button> ();
             slotBtn.onClick.RemoveAllListeners ();
             int line = i / 4;
-            int row = (i % 4) - 2;
-            Vector2 pos = new Vector2 ((row + 0.5f)*152, -line*240 - 400);
+            int column = (i % 4) - 2;
+            Vector2 pos = new Vector2 ((column + 0.5f)*152, -line*240 - 400);
             slotBtn.image.rectTransform.anchoredPosition = pos;
 
 
@@ -560,8 +560,8 @@ public class InventoryWin : Window {
         SoundManager.instanse.clickSound ();
         if (this.del == null)
         {
-            VirtualShopItem currentItem = ConfigManager.instance.getNextLevelVirtualItem(id);
-            if (currentItem == null)
+            VirtualShopItem nextLevelItem = ConfigManager.instance.getNextLevelVirtualItem(id);
+            if (nextLevelItem == null)
             {
                 TextPopUp.CreateTextPopup(this, Localization.localize("str_max_level_item"), Localization.localize("str_max_level_item_title"));
                 return;

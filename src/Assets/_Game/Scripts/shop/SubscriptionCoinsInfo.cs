@@ -16,15 +16,15 @@ public class SubscriptionCoinsInfo {
     public SubscriptionCoinsInfo(){
     }
     
-    public SubscriptionCoinsInfo(ShopItem shipItem){
-        inapp_id = shipItem.inapp_id;
-        suscription_id = shipItem.item_id;
+    public SubscriptionCoinsInfo(ShopItem shopItem){
+        inapp_id = shopItem.inapp_id;
+        suscription_id = shopItem.item_id;
         startTime = DateTime.UtcNow;
         lastGetTime = DateTime.UtcNow;
-        coinsAtDay = shipItem.item_number;
-        int itemIdStrLen = shipItem.item_id.Length;
-        int lastIndexOfCharactor = shipItem.item_id.LastIndexOf("_");
-        days = System.Int32.Parse(shipItem.item_id.Substring( lastIndexOfCharactor+1, itemIdStrLen-(lastIndexOfCharactor+1)));
+        coinsAtDay = shopItem.item_number;
+        int itemIdStrLen = shopItem.item_id.Length;
+        int lastIndexOfCharactor = shopItem.item_id.LastIndexOf("_");
+        days = System.Int32.Parse(shopItem.item_id.Substring( lastIndexOfCharactor+1, itemIdStrLen-(lastIndexOfCharactor+1)));
         gettedCoinsCount = 0;
     }
     
@@ -48,33 +48,33 @@ public class SubscriptionCoinsInfo {
     }
 
     public Dictionary<string, object> toDict() {
-        Dictionary<string, object> levelInfo = new Dictionary<string, object>();
-        levelInfo.Add( "inapp_id",inapp_id );
-        levelInfo.Add( "suscription_id",suscription_id );
-        levelInfo.Add( "startTimeStr",string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:d/M/yyyy HH:mm:ss}", startTime) );
-        levelInfo.Add( "lastGetTimeStr",string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:d/M/yyyy HH:mm:ss}", lastGetTime) );
-        levelInfo.Add( "coinsAtDay",(long)coinsAtDay );
-        levelInfo.Add( "days",(long)days );
-        levelInfo.Add( "gettedCoinsCount",(long)gettedCoinsCount );
-        return levelInfo;
+        Dictionary<string, object> info = new Dictionary<string, object>();
+        info.Add( "inapp_id",inapp_id );
+        info.Add( "suscription_id",suscription_id );
+        info.Add( "startTimeStr",string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:d/M/yyyy HH:mm:ss}", startTime) );
+        info.Add( "lastGetTimeStr",string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:d/M/yyyy HH:mm:ss}", lastGetTime) );
+        info.Add( "coinsAtDay",(long)coinsAtDay );
+        info.Add( "days",(long)days );
+        info.Add( "gettedCoinsCount",(long)gettedCoinsCount );
+        return info;
     }
 
-    public static SubscriptionCoinsInfo fromDict(Dictionary<string, object> levelInfo){
+    public static SubscriptionCoinsInfo fromDict(Dictionary<string, object> info){
         SubscriptionCoinsInfo sci = new SubscriptionCoinsInfo();
-        sci.suscription_id = (string)levelInfo["suscription_id"];
-        sci.inapp_id = (string)levelInfo["inapp_id"];
-        string dTime = (string)levelInfo["startTimeStr"];
+        sci.suscription_id = (string)info["suscription_id"];
+        sci.inapp_id = (string)info["inapp_id"];
+        string dTime = (string)info["startTimeStr"];
         if( dTime.Length > 0 ){
             sci.startTime = DateTime.ParseExact( dTime, "d/M/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
         }
         sci.lastGetTime = DateTime.UtcNow;
-        dTime = (string)levelInfo["lastGetTimeStr"];
+        dTime = (string)info["lastGetTimeStr"];
         if( dTime.Length > 0 ){
             sci.lastGetTime = DateTime.ParseExact( dTime, "d/M/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
         }
-        sci.coinsAtDay = (int)(long)levelInfo["coinsAtDay"];
-        sci.days = (int)(long)levelInfo["days"];
-        sci.gettedCoinsCount = (int)(long)levelInfo["gettedCoinsCount"];
+        sci.coinsAtDay = (int)(long)info["coinsAtDay"];
+        sci.days = (int)(long)info["days"];
+        sci.gettedCoinsCount = (int)(long)info["gettedCoinsCount"];
 
         return sci;
     }

@@ -13,19 +13,19 @@ public class WheelSector {
     }
 
     public Dictionary<string, object> toDict() {
-        Dictionary<string, object> levelInfo = new Dictionary<string, object>();
-        levelInfo.Add( "item_id",item_id );
-        levelInfo.Add( "item_number",(long)item_number );
-        levelInfo.Add( "item_chance",(double)item_chance );
-        return levelInfo;
+        Dictionary<string, object> info = new Dictionary<string, object>();
+        info.Add( "item_id",item_id );
+        info.Add( "item_number",(long)item_number );
+        info.Add( "item_chance",(double)item_chance );
+        return info;
     }
 
   
-    public static WheelSector fromDict(Dictionary<string, object> levelInfo){
+    public static WheelSector fromDict(Dictionary<string, object> info){
         return new WheelSector(){
-            item_id = (string)levelInfo["item_id"],
-            item_number =(int)(long)levelInfo["item_number"],
-            item_chance = (float)(double)levelInfo["item_chance"]
+            item_id = (string)info["item_id"],
+            item_number =(int)(long)info["item_number"],
+            item_chance = (float)(double)info["item_chance"]
         };    
     }
 }
