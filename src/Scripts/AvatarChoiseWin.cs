@@ -54,9 +54,9 @@ public class AvatarChoiseWin : Window {
     public void okClicked() {
         SoundManager.instanse.clickSound();
 
-        string i =  activeBtn.transform.FindChild("Image").GetComponent<Image>().sprite.name;
+        string avatarName =  activeBtn.transform.FindChild("Image").GetComponent<Image>().sprite.name;
 
-        Saves.instance.setPlayerAvatar(i);
+        Saves.instance.setPlayerAvatar(avatarName);
 
         Saves.instance.save();
 

@@ -33,8 +33,7 @@ public class LevelUp : Popup {
 				slot.transform.Find("nameLabel").gameObject.SetActive(false);
 				slot.transform.Find("locked").gameObject.SetActive(false);
 
-				Button itemSlot = slot.GetComponent<Button>();
-				itemSlot.onClick.RemoveAllListeners();
+				slot.GetComponent<Button>().onClick.RemoveAllListeners();
 
 				ItemUI itemUI = ItemUI.addItemUIToSlot(slot, pair.Value);
 				slot.transform.Find("nameLabel").GetComponent<Text>().text = itemUI.getLocalizedName();

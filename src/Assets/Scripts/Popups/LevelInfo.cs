@@ -40,8 +40,7 @@ public class LevelInfo : Popup
                 item.transform.FindChild("plus").gameObject.SetActive(false);
                 item.transform.FindChild("locked").gameObject.SetActive(false);
 
-                Button btn = item.GetComponent<Button>();
-                btn.onClick.RemoveAllListeners();
+                item.GetComponent<Button>().onClick.RemoveAllListeners();
                 
                 if (!id_gift.Equals("coin"))
                 {                    

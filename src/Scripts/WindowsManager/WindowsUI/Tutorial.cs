@@ -23,7 +23,7 @@ public class Tutorial : Window
     private Vector3 handStartPos = new Vector3();
     private Vector3 handStopPos = new Vector3();
 
-    GameObject custer;
+    GameObject sourceWin;
     
     int state;
     static Tutorial currentTutorial;
@@ -47,7 +47,7 @@ public class Tutorial : Window
         return currentTutorial != null;
     }
 
-    public static void ShowTutorialState(int state, GameObject _custer = null)
+    public static void ShowTutorialState(int state, GameObject _sourceWin = null)
     {
         if (sprites == null )
         {
@@ -68,7 +68,7 @@ public class Tutorial : Window
         Window win = WinManager.instance.GetWin(WinType.WinTypeTutorial);
         WinManager.instance.PushWin(win.gameObject, eTranslation.TranslationCustom, 0f, true, false);
         Tutorial tut = win.GetComponent<Tutorial>();
-        tut.setTutorialState(state, _custer);
+        tut.setTutorialState(state, _sourceWin);
         currentTutorial = tut;
         if (state < 30)
         {
@@ -119,10 +119,10 @@ public class Tutorial : Window
 
     }
 
-    public void setTutorialState(int _state, GameObject _custer = null)
+    public void setTutorialState(int _state, GameObject _sourceWin = null)
     {
         state = _state;
-        custer = _custer;
+        sourceWin = _sourceWin;
         mainLabel.text = Localization.localize("str_tutorial_text_" + state.ToString());
         bombPosition.gameObject.SetActive(false);
         hand.gameObject.SetActive(false);
@@ -147,7 +147,7 @@ public class Tutorial : Window
             case 2:
                 {
                     setTapOn(true);
-                    GameWin gameWin = custer.GetComponent<GameWin>();
+                    GameWin gameWin = sourceWin.GetComponent<GameWin>();
                     mainLabel.text = string.Format(Localization.localize("str_tutorial_text_" + state.ToString()), gameWin.getShipHP());
                     win.rectTransform.anchoredPosition = new Vector2(52f, gameWin.getFieldBorderDisplasment());
                     arrowContainer.anchoredPosition = new Vector2(-60, -60);
@@ -162,7 +162,7 @@ public class Tutorial : Window
             case 3:
                 {
                     setTapOn(true);
-                    GameWin gameWin = custer.GetComponent<GameWin>();
+                    GameWin gameWin = sourceWin.GetComponent<GameWin>();
                     mainLabel.text = string.Format(Localization.localize("str_tutorial_text_" + state.ToString()), gameWin.getBombDamage());
                     win.rectTransform.anchoredPosition = new Vector2(52f, gameWin.getFieldBorderDisplasment());
                     arrowContainer.anchoredPosition = new Vector2(-60, -10);
@@ -179,7 +179,7 @@ public class Tutorial : Window
                 {
                     setTapOn(false);
                     locker.gameObject.SetActive(false);
-                    GameWin gameWin = custer.GetComponent<GameWin>();
+                    GameWin gameWin = sourceWin.GetComponent<GameWin>();
                     win.rectTransform.anchoredPosition = new Vector2(52f, gameWin.getFieldBorderDisplasment());
                     bombPosition.gameObject.SetActive(true);
                     hand.gameObject.SetActive(true);
@@ -196,7 +196,7 @@ public class Tutorial : Window
                 {
                     setTapOn(false);
                     locker.gameObject.SetActive(false);
-                    GameWin gameWin = custer.GetComponent<GameWin>();
+                    GameWin gameWin = sourceWin.GetComponent<GameWin>();
                     win.rectTransform.anchoredPosition = new Vector2(52f, gameWin.getFieldBorderDisplasment());
                     bombPosition.gameObject.SetActive(true);
                     bombPosition.rectTransform.anchoredPosition = gameWin.getBombPlacePositionGlobal();
@@ -206,7 +206,7 @@ public class Tutorial : Window
             case 6:
                 {
                     setTapOn(false);
-                    GameWin gameWin = custer.GetComponent<GameWin>();
+                    GameWin gameWin = sourceWin.GetComponent<GameWin>();
                     win.rectTransform.anchoredPosition = new Vector2(52f, gameWin.getFieldBorderDisplasment());
                     locker.transform.position = gameWin.getReadyBtnPosition();
                     arrowContainer.anchoredPosition = new Vector2(0f, 40f);
@@ -217,7 +217,7 @@ public class Tutorial : Window
                 {
                     setTapOn(false);
                     locker.gameObject.SetActive(false);
-                    GameWin gameWin = custer.GetComponent<GameWin>();
+                    GameWin gameWin = sourceWin.GetComponent<GameWin>();
                     mainLabel.text = string.Format(Localization.localize("str_tutorial_text_" + state.ToString()), gameWin.getLastDamageValue());
                     win.rectTransform.anchoredPosition = new Vector2(52f, gameWin.getFieldBorderDisplasment());
                     bombPosition.gameObject.SetActive(true);
@@ -235,7 +235,7 @@ public class Tutorial : Window
                 {
                     setTapOn(false);
                     win.rectTransform.anchoredPosition = new Vector2(52f, WinManager.instance.winSize.y / 4f);
-                    locker.transform.position = custer.GetComponent<ResultWin>().getOkBtnPosition();
+                    locker.transform.position = sourceWin.GetComponent<ResultWin>().getOkBtnPosition();
                     arrowContainer.anchoredPosition = new Vector2(0f, 50f);
                     locker.rectTransform.sizeDelta = new Vector2(250f, 140f);
                     avatar.sprite = sprites["tutorialPersIcon8"];
@@ -253,7 +253,7 @@ public class Tutorial : Window
             case 10:
                 {
                     setTapOn(false);
-                    locker.transform.position = custer.GetComponent<ShopWin>().getSecondtemPosition();
+                    locker.transform.position = sourceWin.GetComponent<ShopWin>().getSecondtemPosition();
                     win.rectTransform.anchoredPosition = new Vector2(52f, -WinManager.instance.winSize.y / 5f);
                     arrowContainer.anchoredPosition = new Vector2(0f, 50f);
                     avatar.sprite = sprites["tutorialPersIcon3"];
@@ -263,7 +263,7 @@ public class Tutorial : Window
                 {
                     setTapOn(false);
                     win.rectTransform.anchoredPosition = new Vector2(52f, WinManager.instance.winSize.y / 4f);
-                    locker.transform.position = custer.GetComponent<GetItem>().getOkBtnPosition();
+                    locker.transform.position = sourceWin.GetComponent<GetItem>().getOkBtnPosition();
                     arrowContainer.anchoredPosition = new Vector2(0f, 50f);
                     locker.rectTransform.sizeDelta = new Vector2(250f, 140f);
                     avatar.sprite = WinManager.instance.getSprite("tutorialPersIcon4", "nullImg");
@@ -276,7 +276,7 @@ public class Tutorial : Window
                     q.eulerAngles = new Vector3(0, 0, -135);
                     arrowContainer.transform.localRotation = q;
                     win.gameObject.SetActive(false);
-                    locker.transform.position = custer.GetComponent<ShopWin>().getBackBtnPosition();
+                    locker.transform.position = sourceWin.GetComponent<ShopWin>().getBackBtnPosition();
                     locker.rectTransform.anchoredPosition = new Vector2(locker.rectTransform.anchoredPosition.x + 55, locker.rectTransform.anchoredPosition.y - 55);
                 }
                 break;
@@ -292,7 +292,7 @@ public class Tutorial : Window
             case 14:
                 {
                     setTapOn(false);
-                    locker.transform.position = custer.GetComponent<InventoryWin>().getFirstMonstrPosition();
+                    locker.transform.position = sourceWin.GetComponent<InventoryWin>().getFirstMonstrPosition();
                     win.rectTransform.anchoredPosition = new Vector2(52f, -WinManager.instance.winSize.y / 5f);
                     arrowContainer.anchoredPosition = new Vector2(0f, 50f);
                     avatar.sprite = sprites["tutorialPersIcon7"];
@@ -302,7 +302,7 @@ public class Tutorial : Window
                 {
                     setTapOn(false);
                     win.rectTransform.anchoredPosition = new Vector2(52f, WinManager.instance.winSize.y / 4f);
-                    locker.transform.position = custer.GetComponent<Evolution>().getOkBtnPosition();
+                    locker.transform.position = sourceWin.GetComponent<Evolution>().getOkBtnPosition();
                     arrowContainer.anchoredPosition = new Vector2(0f, 50f);
                     locker.rectTransform.sizeDelta = new Vector2(250f, 140f);
                     avatar.sprite = sprites["tutorialPersIcon3"];
@@ -312,7 +312,7 @@ public class Tutorial : Window
                 {
                     setTapOn(false);
                     win.rectTransform.anchoredPosition = new Vector2(52f, WinManager.instance.winSize.y / 4f);
-                    locker.transform.position = custer.GetComponent<GetItem>().getOkBtnPosition();
+                    locker.transform.position = sourceWin.GetComponent<GetItem>().getOkBtnPosition();
                     arrowContainer.anchoredPosition = new Vector2(0f, 50f);
                     locker.rectTransform.sizeDelta = new Vector2(250f, 140f);
                     avatar.sprite = WinManager.instance.getSprite("tutorialPersIcon4", "nullImg");
@@ -325,7 +325,7 @@ public class Tutorial : Window
                     q.eulerAngles = new Vector3(0, 0, -135);
                     arrowContainer.transform.localRotation = q;
                     win.gameObject.SetActive(false);
-                    locker.transform.position = custer.GetComponent<InventoryWin>().getBackBtnPosition();
+                    locker.transform.position = sourceWin.GetComponent<InventoryWin>().getBackBtnPosition();
                     locker.rectTransform.anchoredPosition = new Vector2(locker.rectTransform.anchoredPosition.x + 55, locker.rectTransform.anchoredPosition.y - 55);
                 }
                 break;
@@ -347,8 +347,8 @@ public class Tutorial : Window
                     q.eulerAngles = new Vector3(0, 0, -135);
                     hand.transform.localRotation = q;
                     avatar.sprite = sprites["tutorialPersIcon21"];
-                    handStopPos = custer.GetComponent<MyBaatlefieldWin>().getBottomFieldCentrPosition();
-                    handStartPos = custer.GetComponent<MyBaatlefieldWin>().getFirstShipSlotPosition();
+                    handStopPos = sourceWin.GetComponent<MyBaatlefieldWin>().getBottomFieldCentrPosition();
+                    handStartPos = sourceWin.GetComponent<MyBaatlefieldWin>().getFirstShipSlotPosition();
                 }
                 break;
             case 22:
@@ -356,7 +356,7 @@ public class Tutorial : Window
                     setTapOn(false);
                     locker.gameObject.SetActive(true);
                     win.rectTransform.anchoredPosition = new Vector2(52f, WinManager.instance.winSize.y / 6f);
-                    locker.transform.position = custer.GetComponent<MyBaatlefieldWin>().getReadyBtnPosition();
+                    locker.transform.position = sourceWin.GetComponent<MyBaatlefieldWin>().getReadyBtnPosition();
                     arrowContainer.anchoredPosition = new Vector2(0f, 40f);
                     avatar.sprite = sprites["tutorialPersIcon3"];
                 }
@@ -396,16 +396,16 @@ public class Tutorial : Window
         switch (state)
         {
             case 2:
-                ShowTutorialState(3, custer);
+                ShowTutorialState(3, sourceWin);
                 break;            
             case 3:
-                ShowTutorialState(4, custer);
+                ShowTutorialState(4, sourceWin);
                 break;
             case 4:
-                ShowTutorialState(5, custer);
+                ShowTutorialState(5, sourceWin);
                 break;
             case 16:
-                ShowTutorialState(17, custer);
+                ShowTutorialState(17, sourceWin);
                 break;
             default:
                 break;

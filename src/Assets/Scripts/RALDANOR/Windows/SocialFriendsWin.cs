@@ -53,8 +53,7 @@ public class SocialFriendsWin : Window
                 btn                  = _uiGO.transform.GetComponent<Button>();
                 nameLabel            = _uiGO.transform.FindChild("userName").GetComponent<Text>();
                 avatarImg            = _uiGO.transform.FindChild("avatar").GetComponent<Image>();
-                Transform t          = _uiGO.transform.FindChild("checkBoxBack");
-                checkBoxImg          = t.FindChild("checkBox").GetComponent<Image>();
+                checkBoxImg          = _uiGO.transform.FindChild("checkBoxBack").FindChild("checkBox").GetComponent<Image>();
                 isChecked = false;
             }
         }
@@ -108,13 +107,13 @@ public class SocialFriendsWin : Window
         Debug.Log("parseResponceVK 1");
         var dict                = Json.Deserialize(resp) as Dictionary<string, object>;
         Debug.Log("parseResponceVK 2");
-        var resDict             = (List<object>)dict["response"];
+        var friends             = (List<object>)dict["response"];
         Debug.Log("parseResponceVK 3");
         GameObject prefabSlot   = PrefabWorkController.LoadPrefab("Prefabs/elements/SocialFriendsItem");
-        for (int i = 0; i < resDict.Count; i++)
+        for (int i = 0; i < friends.Count; i++)
         {
             Debug.Log("parseResponceVK 4 + " + i);
-            var obj             = (Dictionary<string, object>)resDict[i];
+            var friend          = (Dictionary<string, object>)friends[i];
             GameObject go       = Instantiate(prefabSlot);
             go.transform.SetParent( scroll.gameObject.transform, false);
 
@@ -122,21 +121,21 @@ public class SocialFriendsWin : Window
             userUIInfos.Add(uiInfo);
             uiInfo.uiGO         = go;
 
-            int posY            = i % 3 - 1;
-            int posX            = i / 3;
-            uiInfo.btn.image.rectTransform.anchoredPosition = new Vector2(posY * 200, -105 * (posX + 0.5f) - 160.0f);
+            int column          = i % 3 - 1;
+            int row             = i / 3;
+            uiInfo.btn.image.rectTransform.anchoredPosition = new Vector2(column * 200, -105 * (row + 0.5f) - 160.0f);
 
             uiInfo.btn.onClick.RemoveAllListeners();
             uiInfo.btn.onClick.AddListener( () => { FriendClicked(uiInfo);} );
 
-            uiInfo.userId       = (long)obj["id"];
-            uiInfo.name         = obj["first_name"].ToString() + " " + obj["last_name"].ToString();
+            uiInfo.userId       = (long)friend["id"];
+            uiInfo.name         = friend["first_name"].ToString() + " " + friend["last_name"].ToString();
             Debug.Log("parseResponceVK 5 " + uiInfo.userId + " " + uiInfo.name);
-            uiInfo.avatarLink    = obj["photo_50"].ToString();
+            uiInfo.avatarLink    = friend["photo_50"].ToString();
             uiInfo.isChecked     = false;
         }
 
-        scroll.rectTransform.sizeDelta      = new Vector2(scroll.rectTransform.rect.width, (resDict.Count / 3 + 0.5f)*105.0f + 200.0f);
+        scroll.rectTransform.sizeDelta      = new Vector2(scroll.rectTransform.rect.width, (friends.Count / 3 + 0.5f)*105.0f + 200.0f);
     }
 
     public void FriendClicked(UserUIInfo uiInfo)

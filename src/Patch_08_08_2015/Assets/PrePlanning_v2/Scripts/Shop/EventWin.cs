@@ -55,8 +55,7 @@ public class EventWin : Window {
 			slotGO.transform.FindChild ("plus").gameObject.SetActive (false);
 			slotGO.transform.FindChild ("nameLabel").gameObject.SetActive (false);
 			slotGO.transform.FindChild ("locked").gameObject.SetActive (false);
-			Button lbButton = slotGO.GetComponent<Button>();
-			lbButton.onClick.RemoveAllListeners ();
+			slotGO.GetComponent<Button>().onClick.RemoveAllListeners ();
 
 
 			Image slotImg = slotGO.GetComponent<Image> ();
@@ -67,9 +66,9 @@ public class EventWin : Window {
 
 				giftCountLabel.text = "x" + (item.item_number * ConfigManager.getTaskEventItemCountCoef() ).ToString ();
 
-				GameObject lb = new GameObject();
-				lb.transform.SetParent(slotGO.transform, false);
-				Image img = lb.AddComponent<Image>();
+				GameObject imgGO = new GameObject();
+				imgGO.transform.SetParent(slotGO.transform, false);
+				Image img = imgGO.AddComponent<Image>();
 				img.sprite =WinManager.instance.getSprite("coin", "nullImg");
 				img.rectTransform.anchoredPosition = new Vector2(0,0);
 				img.rectTransform.sizeDelta  = new Vector2(118, 124);
@@ -93,9 +92,7 @@ public class EventWin : Window {
 
 	public override void Update () {
 		if (eventItem != null && timerLabel.gameObject.activeSelf) {
-			DateTime currentTime = DateTime.UtcNow;
-			TimeSpan span = eventEndTime.Subtract (currentTime);
-			double leftSeconds = span.TotalSeconds;
+			double leftSeconds = eventEndTime.Subtract (DateTime.UtcNow).TotalSeconds;
 
 			if (leftSeconds > 0) {
 				timerLabel.text = Utils.secondsToHMS (leftSeconds);
