@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace GameSparks.Core
 {
-    // The connection. Available while a live GameSparksService (the gameSpacsController view's component) has started;
+    // The connection. Available while a live GameSparksUnity (the gameSpacsController view's component) has started;
     // authenticated once an AuthenticationRequest succeeded on that connection.
     public static class GS
     {
@@ -15,7 +15,7 @@ namespace GameSparks.Core
         public static Action<string> GameSparksAuthenticated;
 
         static bool available;
-        static GameSparksService service;
+        static GameSparksUnity service;
         static string playerId;
         static List<Pending> pending = new List<Pending>();
 
@@ -41,7 +41,7 @@ namespace GameSparks.Core
             get { return Authenticated ? playerId : null; }
         }
 
-        internal static void Connect(GameSparksService s)
+        internal static void Connect(GameSparksUnity s)
         {
             service = s;
             available = true;
@@ -60,7 +60,7 @@ namespace GameSparks.Core
         // An answer waiting for delivery, with the connection it was sent on (null: sent while not connected).
         class Pending
         {
-            public GameSparksService connection;
+            public GameSparksUnity connection;
             public bool sentConnected;
             public Action deliver;
         }
@@ -83,7 +83,7 @@ namespace GameSparks.Core
         }
 
         // Delivers what is due now (what was queued before this call) for that connection (null: none alive).
-        internal static void Deliver(GameSparksService by)
+        internal static void Deliver(GameSparksUnity by)
         {
             if (pending.Count == 0) return;
             List<Pending> now = pending;
@@ -110,7 +110,7 @@ namespace GameSparks.Core
             }
         }
 
-        internal static bool IsCurrent(GameSparksService s)
+        internal static bool IsCurrent(GameSparksUnity s)
         {
             return s == service;
         }
@@ -186,7 +186,7 @@ namespace GameSparks.Core
     }
 
     // The component of the view Prefabs/gameSpacsController: instantiating the view connects, destroying it disconnects.
-    public class GameSparksService : MonoBehaviour
+    public class GameSparksUnity : MonoBehaviour
     {
         float sincePoll;
 
