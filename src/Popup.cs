@@ -88,9 +88,9 @@ public class Popup : Window{
 
 	public override void setAnimation(eTranslation translation, bool _isAppearAnim = true)
 	{
-		GameObject gTran = new GameObject();
-		gTran.transform.SetParent(transform, false);
-		Image shad = gTran.AddComponent<Image>();
+		GameObject shadowGO = new GameObject();
+		shadowGO.transform.SetParent(transform, false);
+		Image shad = shadowGO.AddComponent<Image>();
 		shad.color = new Color(0, 0, 0, 0.2f);
 		shad.rectTransform.sizeDelta = new Vector2(10000, 10000);
 		shad.transform.SetSiblingIndex(0);
@@ -101,11 +101,11 @@ public class Popup : Window{
 	protected override void animateTranslation()
 	{
 		base.animateTranslation();
-		float shadow = getAnimT();
+		float t = getAnimT();
 		
 		if (this.shadow)
 		{
-			this.shadow.color = new Color(0, 0, 0, (1 - shadow) * 0.2f);
+			this.shadow.color = new Color(0, 0, 0, (1 - t) * 0.2f);
 		}
 	}
 

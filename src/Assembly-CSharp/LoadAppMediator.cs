@@ -80,17 +80,17 @@ public class LoadAppMediator : MonoBehaviour {
 			setBtnDelegate(delegate{
 				Saves.instance.addVirtualShopItem(ConfigManager.instance.getVirtualItemForId("bomb1_1"),ConfigManager.getStartBombCount());
 
-				GetItem pObj = WinManager.instance.PushWin("Prefabs/Popups/getItem",eTranslation.TranslationBottom,0,true,false).GetComponent<GetItem>();
-				pObj.setItemId("bomb1_1");
-				pObj.setBtnDelegate(
+				GetItem bombPopup = WinManager.instance.PushWin("Prefabs/Popups/getItem",eTranslation.TranslationBottom,0,true,false).GetComponent<GetItem>();
+				bombPopup.setItemId("bomb1_1");
+				bombPopup.setBtnDelegate(
 					delegate{
 						Tutorial.ShowTutorialState(1, null);
 					});
 
 				Saves.instance.addVirtualShopItem(ConfigManager.instance.getVirtualItemForId("ship1_1"),ConfigManager.getStartMonstrCount());
 
-				GetItem pObj2 = WinManager.instance.PushWin("Prefabs/Popups/getItem",eTranslation.TranslationBottom,0,true,false).GetComponent<GetItem>();
-				pObj2.setItemId("ship1_1");
+				GetItem shipPopup = WinManager.instance.PushWin("Prefabs/Popups/getItem",eTranslation.TranslationBottom,0,true,false).GetComponent<GetItem>();
+				shipPopup.setItemId("ship1_1");
 			});
 		
 		Bot.CreateBot();
@@ -180,20 +180,18 @@ public class LoadAppMediator : MonoBehaviour {
 			return;
 		} 
 
-		WebLoader wl = WebLoader.instanse;
 		string url = "http://service.example/service.php";
 	
 		Dictionary<string,object> Dparams = new Dictionary<string, object>();
 		Dparams.Add("action","get_minversion_bomboom");
 
-		wl.loadDataParam(url,Dparams, delegate(string configStr) { 
-			int configStrLength = configStr.Length;
-			int frstMove = configStr.IndexOf("{");
-			if(frstMove < 0) {
+		WebLoader.instanse.loadDataParam(url,Dparams, delegate(string configStr) { 
+			int jsonStart = configStr.IndexOf("{");
+			if(jsonStart < 0) {
 				del.Invoke(true);
 				return;
 			}
-			configStr = configStr.Substring(frstMove,configStrLength - frstMove);
+			configStr = configStr.Substring(jsonStart,configStr.Length - jsonStart);
 			Dictionary<string,object> jsonNode = Json.Deserialize(configStr) as Dictionary<string, object>;
 			if(jsonNode != null && jsonNode.ContainsKey("version")){
 

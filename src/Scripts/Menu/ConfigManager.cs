@@ -91,22 +91,22 @@ public class ConfigManager : MonoBehaviour
 	}
 
     public void ReloadNewConfigs() {
-        foreach (string ss in configsForUpdate) {
-            if (ss.Equals("map_config")) {
+        foreach (string configName in configsForUpdate) {
+            if (configName.Equals("map_config")) {
                 loadLevelsConfig();
-            } else if (ss.Equals("Shop_config")) {
+            } else if (configName.Equals("Shop_config")) {
                 loadShopItems();
-            } else if (ss.Equals("constant_config")) {
+            } else if (configName.Equals("constant_config")) {
                 loadConstants();
-            } else if (ss.Equals("user_config")) {
+            } else if (configName.Equals("user_config")) {
                 loadUserLevels();
-            }else if (ss.Equals("event_config")) {
+            }else if (configName.Equals("event_config")) {
                 loadEventItems();
-            }else if (ss.Equals("item_config")) {
+            }else if (configName.Equals("item_config")) {
                 loadVirtualItems();
             }
 
-            Debug.Log(ss);
+            Debug.Log(configName);
         }
 
         configsForUpdate.Clear();
@@ -318,16 +318,16 @@ public class ConfigManager : MonoBehaviour
  		Dictionary<string,VirtualShopItem> retObjs = new Dictionary<string,VirtualShopItem> ();
 
  		foreach (KeyValuePair<string,VirtualShopItem> obj in ConfigManager.instance.virtualShopItems) {
-            bool typeDiff = true;
+            bool typeMatches = true;
 
             if (types != null) {
-                typeDiff = types.Contains(obj.Value.item_type);
+                typeMatches = types.Contains(obj.Value.item_type);
 
             } 
 
  			if (obj.Value.item_condition == level) {
  				if (!onlyFirsLevelItem || obj.Value.level == 1) {
- 					if (obj.Value.item_price > 0 && typeDiff) {
+ 					if (obj.Value.item_price > 0 && typeMatches) {
  			 			retObjs.Add(obj.Key, obj.Value);
  					}
  				}
@@ -444,11 +444,11 @@ public class ConfigManager : MonoBehaviour
 		return objs;
 	}
 
-	public List<ShopItem> getShopItemsForItemId(string type) {
+	public List<ShopItem> getShopItemsForItemId(string itemId) {
 		List<ShopItem> objs = new List<ShopItem> ();
 
 		foreach (KeyValuePair<string,ShopItem> obj in shopItems) {
-			if (obj.Value.item_id.Equals (type)) {
+			if (obj.Value.item_id.Equals (itemId)) {
 				objs.Add (obj.Value);
 			}
 		}

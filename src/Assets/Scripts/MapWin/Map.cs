@@ -107,14 +107,14 @@ public class Map : Window {
     }
 
     Vector2 getLevelScrollPos(int levelOrder){
-        int x = (levelOrder - 1) / 4;
-        int y = (levelOrder - 1) % 4;
-        int back = (levelOrder - 1) / 16;
-        return new Vector2((y - 2 + 0.485f) * WinManager.instance.winSize.x * 0.2f, 
-            -x * WinManager.instance.winSize.x * 0.24f - 240 - back * WinManager.instance.winSize.x * 0.046f);
+        int row = (levelOrder - 1) / 4;
+        int column = (levelOrder - 1) % 4;
+        int backgroundIndex = (levelOrder - 1) / 16;
+        return new Vector2((column - 2 + 0.485f) * WinManager.instance.winSize.x * 0.2f, 
+            -row * WinManager.instance.winSize.x * 0.24f - 240 - backgroundIndex * WinManager.instance.winSize.x * 0.046f);
     }
 
-    static bool trtrtr = true;
+    static bool noChallengeResultShown = true;
 
     void setStateLvlBtnForNumber(int levelNumber){
         if(!lvlButtons.ContainsKey(levelNumber))
@@ -176,8 +176,7 @@ public class Map : Window {
 
         if(isEventLevel){
             if(bt.eventTaskIcon == null){
-                GameObject go = PrefabWorkController.LoadPrefab("Prefabs/elements/eventTaskIcon");
-                GameObject tmpGo = GameObject.Instantiate(go);
+                GameObject tmpGo = GameObject.Instantiate(PrefabWorkController.LoadPrefab("Prefabs/elements/eventTaskIcon"));
                 RectTransform rt = tmpGo.GetComponent<RectTransform>();
                 rt.anchorMax = new Vector2(0.5f, 1.0f);
                 rt.anchorMin = new Vector2(0.5f, 1.0f);
@@ -325,18 +324,18 @@ public class Map : Window {
 
         nextWheelSpins = Saves.instance.getNextWheelSpinsAddTime();
 
-        int lastComplitedLvl = Saves.instance.getLastLevelGamed();
-        if(lvlButtons.ContainsKey(lastComplitedLvl - 1))
-            setStateLvlBtnForNumber(lastComplitedLvl - 1);
-        if(lvlButtons.ContainsKey(lastComplitedLvl))
-            setStateLvlBtnForNumber(lastComplitedLvl);
-        if(lvlButtons.ContainsKey(lastComplitedLvl + 1))
-            setStateLvlBtnForNumber(lastComplitedLvl + 1);
+        int lastGamedLvl = Saves.instance.getLastLevelGamed();
+        if(lvlButtons.ContainsKey(lastGamedLvl - 1))
+            setStateLvlBtnForNumber(lastGamedLvl - 1);
+        if(lvlButtons.ContainsKey(lastGamedLvl))
+            setStateLvlBtnForNumber(lastGamedLvl);
+        if(lvlButtons.ContainsKey(lastGamedLvl + 1))
+            setStateLvlBtnForNumber(lastGamedLvl + 1);
 
         List<BattleInfo> challenges = PVPController.instance.getPastChallenges();
         foreach(BattleInfo bInfo in challenges){
             if(Saves.instance.isChellengeViewed(bInfo.id) == false){
-                trtrtr = false;
+                noChallengeResultShown = false;
                 Saves.instance.setChellengeViewed(bInfo.id, true);
                 WinManager.instance.PushWin("Prefabs/pvp/battleResultAttackedWin", eTranslation.TranslationBottom, 0).
                     GetComponent<BattleResultAttacked>().setChallenge(bInfo.id);
@@ -456,11 +455,11 @@ public class Map : Window {
         eventImg[eventItems.Count - 1].gameObject.SetActive(true);
 
         Image icon = eventImg[eventItems.Count - 1].transform.FindChild("img").GetComponent<Image>();
-        Transform irchannelShine = eventImg[eventItems.Count - 1].transform.FindChild("shine");
+        Transform shineTransform = eventImg[eventItems.Count - 1].transform.FindChild("shine");
         GameObject shine = null;
 
-        if(irchannelShine != null){
-            shine = irchannelShine.gameObject;
+        if(shineTransform != null){
+            shine = shineTransform.gameObject;
         }
 
         if(ei != null){
@@ -583,9 +582,9 @@ public class Map : Window {
         return shopBtn.transform.position;
     }
 
-    public void setNextLevel(int _nl){
+    public void setNextLevel(int _nextLevel){
         t = 0;
-        nextLevel = _nl;
+        nextLevel = _nextLevel;
     }
 
     public void LevelStartClick(int levelNumber){

@@ -109,15 +109,15 @@ public class WinManager : MonoBehaviour {
 		win.StartCoroutine(win.active());
 	}
 
-	public GameObject PushWin(WinType type, float delay = 0f, bool flag = true){
-		return PushWin(create(winPaths[type], type).gameObject, eTranslation.TranslationBottom, delay, true, flag);
+	public GameObject PushWin(WinType type, float delay = 0f, bool deactivatePrev = true){
+		return PushWin(create(winPaths[type], type).gameObject, eTranslation.TranslationBottom, delay, true, deactivatePrev);
 	}
 
-	public GameObject PushWin(string prefabPath, eTranslation tr, float delay = 0f, bool flag1 = true, bool flag2 = true){
-		return PushWin(create(prefabPath, WinType.WinTypeNone).gameObject, tr, delay, flag1, flag2);
+	public GameObject PushWin(string prefabPath, eTranslation tr, float delay = 0f, bool flag1 = true, bool deactivatePrev = true){
+		return PushWin(create(prefabPath, WinType.WinTypeNone).gameObject, tr, delay, flag1, deactivatePrev);
 	}
 
-	public GameObject PushWin(GameObject win, eTranslation tr, float delay = 0f, bool flag1 = true, bool flag2 = true){
+	public GameObject PushWin(GameObject win, eTranslation tr, float delay = 0f, bool flag1 = true, bool deactivatePrev = true){
 		win.transform.SetParent(canvas.transform, false);
 		Window w = win.GetComponent<Window>();
 		win.SetActive(w.GetComponent<Loader>() != null);
@@ -125,7 +125,7 @@ public class WinManager : MonoBehaviour {
 		queue.Remove(w);
 		closing.Remove(w);
 		queue.Add(w);
-		StartCoroutine(showWin(w, prev, tr, flag2));
+		StartCoroutine(showWin(w, prev, tr, deactivatePrev));
 		return win;
 	}
 

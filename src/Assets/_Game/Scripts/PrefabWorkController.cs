@@ -53,8 +53,8 @@ public class PrefabWorkController {
             loadAnimationPrefab( pair.Value.getAnimationPrefabName() );
         }
         
-        List<string> prefabs = Bomb.getAnimationsPrefabList();
-        foreach( string prefabName in prefabs ){
+        List<string> animationPrefabNames = Bomb.getAnimationsPrefabList();
+        foreach( string prefabName in animationPrefabNames ){
             loadAnimationPrefab( prefabName );
         }
     }
